@@ -1,5 +1,5 @@
 using QuataVik.Enterpise.Service.Entities;
-using QuataVik.Enterpise.Service.Enums;
+using QuataVik.Enterpise.Service.Entities.Enums;
 using QuataVik.Enterpise.Service.Utils;
 using Dapper;
 using System;

@@ -380,7 +380,7 @@ namespace QuataVik.Enterpise.Service.Managers
                    MeasurementUnit = "",
                    ResponsiblePerson = ""
                  }, pr.Date, "PR", pr.ISN, "PRA", "D", "", mt.Quantity, mt.Price,
-                   BranchID: -1, DeptID: -1, mt.Descr); }
+                   corRowId: -1, trans2: -1, mt.Descr); }
             foreach (PurchaseRequest.Service add in pr.SrvList)
             {
                 int orderOpID = await ((DBService)DBService).SCMRepository.StoreOrderHIOpAsync("PR", pr.Date,
@@ -479,7 +479,7 @@ namespace QuataVik.Enterpise.Service.Managers
                     Group3 = "",
                     MeasurementUnit = "",
                     ResponsiblePerson = ""
-                }, iReq.Date, "ID", iReq.ISN, "TKO", "D", "", ord.Quantity, ord.Cost, BranchID: -1, DeptID: -1, ord.Descr);
+                }, iReq.Date, "ID", iReq.ISN, "TKO", "D", "", ord.Quantity, ord.Cost, corRowId: -1, trans2: -1, ord.Descr);
             }
             string body = await DBService.DocRepository.GetNewBody(iReq.Body, "ApprStatus".ToUpper(), "2");
 

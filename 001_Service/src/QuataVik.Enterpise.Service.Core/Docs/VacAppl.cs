@@ -1,7 +1,5 @@
 using QuataVik.Enterpise.Service.Core.Base;
-using QuataVik.Enterpise.Service.Core.Service;
 using QuataVik.Enterpise.Service.Entities.Enums;
-using QuataVik.Enterpise.Service.Infrastructure.Exceptions;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

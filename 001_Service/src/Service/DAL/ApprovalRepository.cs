@@ -414,7 +414,7 @@ where fISN = @ISN and fGRID = 'DOCTYPES' and fCOL = 'CODE'
         public async Task<ApprovalDocumentInfo> GetApprovalDocumentInfoAsync(int isn)
         {
             string sql = @"select s.fDATE as Date, s.fDOCNUM as Number, s.fSUM as Sum, s.fCOMMENT as Comment, s.fSENDERSUID as SenderSUID 
-     , t." + (DBService.RequestCulture() == Enums.Language.Armenian ? "fNAME" : "fENAME") + @" as DocType 
+     , t." + (DBService.RequestCulture() == Entities.Enums.Language.Armenian ? "fNAME" : "fENAME") + @" as DocType 
 from APPRSTATUS s 
     join DOCS d on s.fISN = d.fISN 
     join TREES t on t.fCODE = d.fNAME 

@@ -249,7 +249,7 @@ namespace QuataVik.Enterpise.Service.Core.Base
         // `Հաստատման կարգավիճակ` դաշտի արժեքի վերագրումը
         private void ApprovingProcedure(Shared.DocApprState ApprState)
         {
-            Fields["APPRSTATUS"].code = Fields["APPRSTATUS"].value = ((int)ApprState).ToString();
+            Fields["APPRSTATUS"].code = (string)(Fields["APPRSTATUS"].value = ((int)ApprState).ToString());
         }
 
         // Փաստաթղթի հաստատման վիճակի որոշումը հաստատման դաշտերի արժեքներով
@@ -1018,7 +1018,7 @@ namespace QuataVik.Enterpise.Service.Core.Base
                     sql = $"{sql}" +
                         $"{FormatLookupQuery(single_sql_type1, "Rekv", field.Key, tmp, field.Value.value.ToString())}{single_sql_sep}";
                 }
-                else if ((tmp = DocDefinitionsCache.GetBlock(field.Value.FieldDef.Type, "FOLDER(", ",")).Item1 != string.Empty)
+                else if ((tmp = DocDefinitionsCache.GetBlock(field.Value.FieldDef.Type, "FOLDER(", ",").Item1) != string.Empty)
                 {
                     sql = $"{sql}" +
                         $"{FormatLookupQuery(single_sql_type2, "Rekv", field.Key, tmp, field.Value.value.ToString())}{single_sql_sep}";
@@ -1037,7 +1037,7 @@ namespace QuataVik.Enterpise.Service.Core.Base
                             sql = $"{sql}" +
                                 $"{FormatLookupQuery(single_sql_type1, grid.Key, gridCol.Key, tmp, gridCol.Value.value.ToString())}{single_sql_sep}";
                         }
-                        else if ((tmp = DocDefinitionsCache.GetBlock(gridCol.Value.FieldDef.Type, "FOLDER(", ",")).Item1 != string.Empty)
+                        else if ((tmp = DocDefinitionsCache.GetBlock(gridCol.Value.FieldDef.Type, "FOLDER(", ",").Item1) != string.Empty)
                         {
                             sql = $"{sql}" +
                                 $"{FormatLookupQuery(single_sql_type2, grid.Key, gridCol.Key, tmp, gridCol.Value.value.ToString())}{single_sql_sep}";

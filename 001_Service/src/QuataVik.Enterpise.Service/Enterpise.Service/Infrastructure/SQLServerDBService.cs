@@ -33,6 +33,10 @@ namespace QuataVik.Enterpise.Service
         private ParamManager _ParamManager;
 
         private ApprovalService _ApprovalService;
+        private SCMRepository _SCMRepository;
+        private ContractRepository _ContractRepository;
+        private ContractManager _ContractManager;
+        private MaterialRepository _MaterialRepository;
         private Doc _Doc;
 
         protected string ConnectionString { get; set; }
@@ -375,6 +379,54 @@ namespace QuataVik.Enterpise.Service
                 }
                 return _Doc;
 
+            }
+        }
+
+        public SCMRepository SCMRepository
+        {
+            get
+            {
+                if (this._SCMRepository == null)
+                {
+                    this._SCMRepository = new SCMRepository((DBService)this);
+                }
+                return this._SCMRepository;
+            }
+        }
+
+        public ContractRepository ContractRepository
+        {
+            get
+            {
+                if (this._ContractRepository == null)
+                {
+                    this._ContractRepository = new ContractRepository((DBService)this);
+                }
+                return this._ContractRepository;
+            }
+        }
+
+        public ContractManager ContractManager
+        {
+            get
+            {
+                if (this._ContractManager == null)
+                {
+                    this._ContractManager = new ContractManager((DBService)this);
+                }
+                return this._ContractManager;
+            }
+        }
+
+        public MaterialRepository MaterialRepository
+        {
+            get
+            {
+                if (this._MaterialRepository == null)
+                {
+                    this._MaterialRepository = new MaterialRepository((DBService)this);
+                }
+                return this._MaterialRepository;
             }
         }
     }

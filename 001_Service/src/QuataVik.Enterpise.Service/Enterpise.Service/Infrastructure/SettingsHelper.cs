@@ -7,7 +7,7 @@ namespace QuataVik.Enterpise.Service
 {
     public static class SettingsHelper
     {
-        public static Environment Environment { get; set; }
+        public static Model.Environment Environment { get; set; }
         private static readonly Random randomNumberProvider = new Random();
 
         public static async Task<int> GenerateISN(SqlConnection connection)

@@ -1,0 +1,8 @@
+namespace QuataVik.Enterpise.Service.Entities.Enums
+{
+    public enum Language
+    {
+        English,
+        Armenian
+    }
+}

@@ -1,0 +1,8 @@
+namespace QuataVik.Enterpise.Service.Model
+{
+    public enum CalculationStatus
+    {
+        Empty,
+        OK
+    }
+}

@@ -1,0 +1,8 @@
+namespace QuataVik.Enterpise.Service.Model
+{
+    public enum ProductType
+    {
+        Material,
+        Service
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace QuataVik.Enterpise.Service.Model.WagesService
+{
+    public class AuthenticateRequest
+    {
+        public string Username { get; set; }
+        public string Password { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace QuataVik.Enterpise.Service.Model.WagesService
+{
+    public class AuthenticateResponse
+    {
+        public string Token { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace QuataVik.Enterpise.Service.Model.WagesService
+{
+    public class DPRJobProgress
+    {
+        public JobState State { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace QuataVik.Enterpise.Service.Model.WagesService
+{
+    public class JobEnqueueResponse
+    {
+        public string Id { get; set; }
+    }
+}

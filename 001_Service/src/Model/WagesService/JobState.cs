@@ -1,0 +1,10 @@
+namespace QuataVik.Enterpise.Service.Model.WagesService
+{
+    public enum JobState
+    {
+        New,
+        Running,
+        Finished,
+        Failed
+    }
+}
