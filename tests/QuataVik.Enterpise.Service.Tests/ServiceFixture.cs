@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using QuataVik.Enterpise.Service.DAL;
+using QuataVik.Enterpise.Service.Model;
 using Xunit;
 
 namespace QuataVik.Enterpise.Service.Tests
@@ -18,14 +21,19 @@ namespace QuataVik.Enterpise.Service.Tests
     public class ServiceFixture : IAsyncLifetime
     {
         private IHost host;
+        private WebApplication wagesService;
 
         public HttpClient Client { get; private set; }
         public IConfiguration Configuration { get; private set; }
 
         public async Task InitializeAsync()
         {
+            wagesService = WagesServiceStub.Program.Build(new[] { "--urls=http://127.0.0.1:0" });
+            await wagesService.StartAsync();
+
             var args = new List<string>
             {
+                "--wagesService:address=" + wagesService.Urls.First() + "/",
                 "--urls=http://127.0.0.1:0",
                 "--environment=Development",
                 "--contentRoot=" + AppContext.BaseDirectory
@@ -37,11 +45,22 @@ namespace QuataVik.Enterpise.Service.Tests
             Client = new HttpClient { BaseAddress = new Uri(address) };
         }
 
+        /// <summary>
+        /// A request with the bearer token that the product's sign-in hands this user.
+        /// </summary>
+        public HttpRequestMessage Request(HttpMethod method, string uri, User user)
+        {
+            var request = new HttpRequestMessage(method, uri);
+            request.Headers.Add("Authorization", "Bearer " + new UtilRepository(null).CreateToken(user, Configuration));
+            return request;
+        }
+
         public async Task DisposeAsync()
         {
             Client?.Dispose();
             await host.StopAsync();
             host.Dispose();
+            await wagesService.DisposeAsync();
         }
     }
 
