@@ -10,8 +10,6 @@ namespace QuataVik.Enterpise.Service.Tests
     [Collection("Service")]
     public class AS8XWagesTests
     {
-        private static readonly User Employee = new User { ID = 3, UserName = "anna", FullName = "Anna", EnterpriseSUID = 5, WagesSUID = 7, EmployeeNumber = "00012", Email = "" };
-
         private readonly ServiceFixture fixture;
 
         public AS8XWagesTests(ServiceFixture fixture)
@@ -21,7 +19,7 @@ namespace QuataVik.Enterpise.Service.Tests
 
         private async Task<HttpResponseMessage> GetCalcSheetAsync(int year, int month)
         {
-            return await fixture.Client.SendAsync(fixture.Request(HttpMethod.Get, $"api/AS8XWages/PDF/CalcSheet?year={year}&month={month}", Employee));
+            return await fixture.Client.SendAsync(fixture.Request(HttpMethod.Get, $"api/AS8XWages/PDF/CalcSheet?year={year}&month={month}"));
         }
 
         [Fact]

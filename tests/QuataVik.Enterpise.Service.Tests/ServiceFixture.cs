@@ -22,6 +22,12 @@ namespace QuataVik.Enterpise.Service.Tests
     {
         private IHost host;
         private WebApplication wagesService;
+        private SqlServerStub.Server sqlServer;
+
+        /// <summary>
+        /// The seeded employee who is a user of both databases.
+        /// </summary>
+        public static readonly User Employee = new User { ID = 3, UserName = "anna", FullName = "Anna Petrosyan", EnterpriseSUID = 5, WagesSUID = 7, EmployeeNumber = "00012", Email = "" };
 
         public HttpClient Client { get; private set; }
         public IConfiguration Configuration { get; private set; }
@@ -31,8 +37,11 @@ namespace QuataVik.Enterpise.Service.Tests
             wagesService = WagesServiceStub.Program.Build(new[] { "--urls=http://127.0.0.1:0" });
             await wagesService.StartAsync();
 
+            sqlServer = SqlServerStub.Server.Start(0);
+
             var args = new List<string>
             {
+                "--db:server=127.0.0.1," + sqlServer.Port,
                 "--wagesService:address=" + wagesService.Urls.First() + "/",
                 "--urls=http://127.0.0.1:0",
                 "--environment=Development",
@@ -48,8 +57,9 @@ namespace QuataVik.Enterpise.Service.Tests
         /// <summary>
         /// A request with the bearer token that the product's sign-in hands this user.
         /// </summary>
-        public HttpRequestMessage Request(HttpMethod method, string uri, User user)
+        public HttpRequestMessage Request(HttpMethod method, string uri, User user = null)
         {
+            user ??= Employee;
             var request = new HttpRequestMessage(method, uri);
             request.Headers.Add("Authorization", "Bearer " + new UtilRepository(null).CreateToken(user, Configuration));
             return request;
@@ -61,6 +71,7 @@ namespace QuataVik.Enterpise.Service.Tests
             await host.StopAsync();
             host.Dispose();
             await wagesService.DisposeAsync();
+            sqlServer.Stop();
         }
     }
 
