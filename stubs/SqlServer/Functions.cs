@@ -11,7 +11,7 @@ namespace SqlServerStub
     {
         public static void Register(SqliteConnection connection)
         {
-            connection.CreateCollation("TSQL", (a, b) => string.Compare(a.TrimEnd(' '), b.TrimEnd(' '), StringComparison.OrdinalIgnoreCase));
+            connection.CreateCollation("TSQL", Compare);
             connection.CreateFunction("tsql_cast", (object value, string type) => Cast(value, type, null));
             connection.CreateFunction("tsql_convert", (string type, object value) => Cast(value, type, null));
             connection.CreateFunction("tsql_convert", (string type, object value, long style) => Cast(value, type, style));
@@ -27,7 +27,54 @@ namespace SqlServerStub
             connection.CreateFunction("tsql_replicate", (string text, long n) => text == null ? null : string.Concat(Enumerable.Repeat(text, (int)Math.Max(n, 0))));
             connection.CreateFunction("tsql_space", (long n) => new string(' ', (int)Math.Max(n, 0)));
             connection.CreateFunction("asf_RekvValue", (string body, string name) => RekvValue(body, name));
+            connection.CreateFunction("asfe_GetApprovalParam", (string parameter, string docType, object suid) => ApprovalParam(connection, parameter, docType, suid));
             connection.CreateFunction("asf_UpdateRekvValue", (string body, string name, object value) => UpdateRekvValue(body, name, Values.ToText(value)));
+        }
+
+        /// <summary>
+        /// T-SQL comparison of strings: dates by their value (yyyyMMdd against a stored date), other text
+        /// blind to case and to trailing spaces.
+        /// </summary>
+        public static int Compare(string a, string b)
+        {
+            if (Values.IsDateText(a) || Values.IsDateText(b))
+            {
+                string da = DateKey(a), db = DateKey(b);
+                if (da != null && db != null)
+                {
+                    return string.CompareOrdinal(da, db);
+                }
+            }
+            return string.Compare(a.TrimEnd(' '), b.TrimEnd(' '), StringComparison.OrdinalIgnoreCase);
+        }
+
+        private static string DateKey(string s)
+        {
+            if (Values.IsDateText(s))
+            {
+                return s;
+            }
+            s = s.Trim();
+            if (s.Length == 8 && s.All(char.IsDigit))
+            {
+                return $"{s.Substring(0, 4)}-{s.Substring(4, 2)}-{s.Substring(6, 2)} 00:00:00.000";
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// An approval setting of a document type, the user's own (fSUID) before everyone's (-1); 0 when unset.
+        /// </summary>
+        private static long ApprovalParam(SqliteConnection connection, string parameter, string docType, object suid)
+        {
+            using var command = connection.CreateCommand();
+            command.CommandText = @"SELECT fVALUE FROM APPRPARAMS
+                                    WHERE fPARID = @parameter COLLATE TSQL AND fDOCTYPE = @docType COLLATE TSQL AND fSUID IN (@suid, -1)
+                                    ORDER BY fSUID DESC LIMIT 1";
+            command.Parameters.AddWithValue("@parameter", parameter ?? "");
+            command.Parameters.AddWithValue("@docType", docType ?? "");
+            command.Parameters.AddWithValue("@suid", suid == null || suid is DBNull ? -1L : Values.ToLong(suid));
+            return Values.ToLong(command.ExecuteScalar() ?? 0L);
         }
 
         private static long CharIndex(string needle, string text, long start)

@@ -329,6 +329,10 @@ namespace SqlServerStub
                     columns[i].Type = SqlType.FromValue(sample);
                 }
             }
+            if (Environment.GetEnvironmentVariable("SQLSERVER_STUB_TRACE") == "1")
+            {
+                Console.WriteLine($"  -- {rows.Count} rows");
+            }
             answer.ColumnMetadata(columns);
             foreach (var row in rows)
             {
@@ -341,11 +345,18 @@ namespace SqlServerStub
         {
             var command = connection.CreateCommand();
             command.CommandText = sql;
+            if (Environment.GetEnvironmentVariable("SQLSERVER_STUB_TRACE") == "1")
+            {
+                Console.WriteLine(sql + "\n  -- " + string.Join(", ", parameters.Select(p => p.Name + "=" + Values.ToText(p.Value))));
+            }
             foreach (var parameter in parameters)
             {
                 if (!string.IsNullOrEmpty(parameter.Name) && sql.Contains(parameter.Name, StringComparison.OrdinalIgnoreCase))
                 {
-                    command.Parameters.AddWithValue(parameter.Name.ToLowerInvariant(), Values.ToSqlite(parameter.Value));
+                    // integers go as text, which SQLite turns back into numbers against numeric columns and
+                    // which then equals the text of a CASE that mixes numeric and text columns, as in T-SQL
+                    object value = parameter.Value is long number ? number.ToString(System.Globalization.CultureInfo.InvariantCulture) : Values.ToSqlite(parameter.Value);
+                    command.Parameters.AddWithValue(parameter.Name.ToLowerInvariant(), value);
                 }
             }
             return command;

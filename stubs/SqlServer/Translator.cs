@@ -31,7 +31,7 @@ namespace SqlServerStub
     {
         private static readonly HashSet<string> TableHints = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "nolock", "holdlock", "updlock", "rowlock", "readpast", "tablock", "tablockx", "xlock", "readuncommitted", "readcommitted", "serializable", "paglock", "nowait"
+            "nolock", "holdlock", "updlock", "rowlock", "readpast", "tablock", "tablockx", "xlock", "readuncommitted", "readcommitted", "serializable", "paglock", "nowait", "index"
         };
 
         private static readonly Dictionary<string, string> Functions = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
@@ -89,12 +89,16 @@ namespace SqlServerStub
                 case PredicateSetStatement _:
                     return new Statement { Kind = StatementKind.Ignore };
                 case SelectStatement select:
-                    var query = new Statement { Kind = StatementKind.Query, Sql = Rewrite(tokens, statement.FirstTokenIndex, statement.LastTokenIndex) };
                     QueryExpression expression = select.QueryExpression;
                     while (expression is BinaryQueryExpression binary)
                     {
                         expression = binary.FirstQueryExpression;
                     }
+                    var query = new Statement
+                    {
+                        Kind = StatementKind.Query,
+                        Sql = Rewrite(tokens, statement.FirstTokenIndex, statement.LastTokenIndex, OrderByColumns(expression as QuerySpecification, tokens))
+                    };
                     if (expression is QuerySpecification specification)
                     {
                         foreach (var element in specification.SelectElements)
@@ -109,6 +113,35 @@ namespace SqlServerStub
                     return new Statement { Kind = StatementKind.NonQuery, Sql = Rewrite(tokens, statement.FirstTokenIndex, statement.LastTokenIndex) };
             }
             throw new SqlError(40000, $"The stand-in does not run {statement.GetType().Name}.");
+        }
+
+        /// <summary>
+        /// ORDER BY names that T-SQL takes from the select list (fISN of ALOG.fISN) and SQLite finds ambiguous:
+        /// the token to replace and the qualified column.
+        /// </summary>
+        private static Dictionary<int, string> OrderByColumns(QuerySpecification specification, IList<TSqlParserToken> tokens)
+        {
+            var result = new Dictionary<int, string>();
+            if (specification?.OrderByClause == null)
+            {
+                return result;
+            }
+            foreach (var element in specification.OrderByClause.OrderByElements)
+            {
+                if (element.Expression is ColumnReferenceExpression order && order.MultiPartIdentifier?.Count == 1)
+                {
+                    string name = order.MultiPartIdentifier[0].Value;
+                    var column = specification.SelectElements.OfType<SelectScalarExpression>()
+                        .Where(e => e.ColumnName == null && e.Expression is ColumnReferenceExpression c && c.MultiPartIdentifier?.Count > 1
+                                    && c.MultiPartIdentifier[c.MultiPartIdentifier.Count - 1].Value.Equals(name, StringComparison.OrdinalIgnoreCase))
+                        .Select(e => Text(e.Expression, tokens)).FirstOrDefault();
+                    if (column != null)
+                    {
+                        result[order.FirstTokenIndex] = column;
+                    }
+                }
+            }
+            return result;
         }
 
         private static string Text(TSqlFragment fragment, IList<TSqlParserToken> tokens)
@@ -206,7 +239,7 @@ namespace SqlServerStub
         /// <summary>
         /// Rewrites the tokens of one statement as SQLite SQL.
         /// </summary>
-        public static string Rewrite(IList<TSqlParserToken> source, int first, int last)
+        public static string Rewrite(IList<TSqlParserToken> source, int first, int last, Dictionary<int, string> replacements = null)
         {
             var tokens = new List<Tok>();
             for (int i = first; i <= last; i++)
@@ -224,7 +257,7 @@ namespace SqlServerStub
                     }
                     continue;
                 }
-                tokens.Add(new Tok { Type = t.TokenType, Text = t.Text });
+                tokens.Add(new Tok { Type = t.TokenType, Text = replacements != null && replacements.TryGetValue(i, out string text) ? text : t.Text });
             }
             while (tokens.Count > 0 && (tokens[^1].Type == TSqlTokenType.Semicolon || tokens[^1].Type == TSqlTokenType.WhiteSpace))
             {
@@ -379,14 +412,15 @@ namespace SqlServerStub
                         continue;
                     }
                 }
-                if (t.Type == TSqlTokenType.UnicodeStringLiteral)
+                // strings and variables compare as T-SQL compares them
+                if (IsStringLiteral(t))
                 {
-                    sb.Append(t.Text.Substring(1));
+                    sb.Append(t.Type == TSqlTokenType.UnicodeStringLiteral ? t.Text.Substring(1) : t.Text).Append(" COLLATE TSQL ");
                     continue;
                 }
                 if (t.Type == TSqlTokenType.Variable)
                 {
-                    sb.Append(t.Text.ToLowerInvariant());
+                    sb.Append(t.Text.ToLowerInvariant()).Append(" COLLATE TSQL ");
                     continue;
                 }
                 sb.Append(t.Text);

@@ -37,7 +37,7 @@ namespace SqlServerStub
                 return null;
             }
             name = name.Trim().ToLowerInvariant();
-            string bare = name.Split('(')[0].Trim();
+            string bare = name.Split('(', ' ')[0].Trim();
             switch (bare)
             {
                 case "int": case "integer": return Int;
@@ -285,10 +285,10 @@ namespace SqlServerStub
             {
                 case 0x26:
                 {
-                    Byte();
+                    int max = Byte();
                     int len = Byte();
-                    var type = len == 1 ? SqlType.TinyInt : len == 2 ? SqlType.SmallInt : len == 8 ? SqlType.BigInt : SqlType.Int;
-                    if (len == 0) return (null, SqlType.Int);
+                    var type = max == 1 ? SqlType.TinyInt : max == 2 ? SqlType.SmallInt : max == 8 ? SqlType.BigInt : SqlType.Int;
+                    if (len == 0) return (null, type);
                     long v = len == 1 ? Byte() : len == 2 ? (short)UShort() : len == 4 ? Int() : (long)ULong();
                     return (v, type);
                 }
@@ -300,9 +300,9 @@ namespace SqlServerStub
                 }
                 case 0x6D:
                 {
-                    Byte();
+                    int max = Byte();
                     int len = Byte();
-                    if (len == 0) return (null, SqlType.Float);
+                    if (len == 0) return (null, max == 4 ? SqlType.Real : SqlType.Float);
                     return len == 4 ? ((double)BitConverter.ToSingle(Bytes(4), 0), SqlType.Real) : (BitConverter.ToDouble(Bytes(8), 0), SqlType.Float);
                 }
                 case 0x6E:

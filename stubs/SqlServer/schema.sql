@@ -1,6 +1,7 @@
 -- AS-8X tables that the QuataVik service reads and writes, for the SQL Server stand-in (SQLite).
 -- Column types are the T-SQL ones: the stand-in sends them to the client as SQL Server would.
 -- Text columns compare as in T-SQL: blind to case and to trailing spaces (collation TSQL).
+-- Dates are "datetime text": kept as text (yyyy-MM-dd HH:mm:ss.fff), sent as datetime, compared by date.
 
 CREATE TABLE PARAMS (
     fPARID char(20) COLLATE TSQL PRIMARY KEY,
@@ -23,8 +24,269 @@ CREATE TABLE FOLDERS (
     fCOM varchar(150) COLLATE TSQL NOT NULL DEFAULT '',
     fSPEC varchar(4000) COLLATE TSQL NOT NULL DEFAULT '',
     fECOM varchar(150) COLLATE TSQL NOT NULL DEFAULT '',
-    fDCDATE datetime,
+    fDCDATE datetime text COLLATE TSQL,
     fDCBRANCH char(3) COLLATE TSQL NOT NULL DEFAULT '',
     fDCDEPART char(3) COLLATE TSQL NOT NULL DEFAULT '',
     PRIMARY KEY (fFOLDERID, fKEY)
+);
+
+CREATE TABLE TREES (
+    fTREEID char(8) COLLATE TSQL NOT NULL,
+    fCODE char(20) COLLATE TSQL NOT NULL,
+    fNAME varchar(150) COLLATE TSQL NOT NULL DEFAULT '',
+    fENAME varchar(150) COLLATE TSQL NOT NULL DEFAULT '',
+    fCODX varchar(100) COLLATE TSQL NOT NULL DEFAULT '',
+    fLEAF char(1) COLLATE TSQL NOT NULL DEFAULT '1',
+    fPARENT char(20) COLLATE TSQL NOT NULL DEFAULT '',
+    fISN int,
+    fDOCTYPE char(8) COLLATE TSQL NOT NULL DEFAULT '',
+    fTRBRANCH char(3) COLLATE TSQL NOT NULL DEFAULT '',
+    fTRDEPART char(3) COLLATE TSQL NOT NULL DEFAULT '',
+    PRIMARY KEY (fTREEID, fCODE)
+);
+
+-- document definitions (fSYSTYPE 0) and trees (fSYSTYPE 4)
+CREATE TABLE SYSDEF (
+    fSYSTYPE int NOT NULL,
+    fNAME char(8) COLLATE TSQL NOT NULL,
+    fCAPTION varchar(100) COLLATE TSQL NOT NULL DEFAULT '',
+    fECAPTION varchar(100) COLLATE TSQL NOT NULL DEFAULT '',
+    fDESCR text COLLATE TSQL NOT NULL DEFAULT '',
+    PRIMARY KEY (fSYSTYPE, fNAME)
+);
+
+CREATE TABLE DOCS (
+    fISN int PRIMARY KEY,
+    fNAME char(8) COLLATE TSQL NOT NULL,
+    fSTATE smallint NOT NULL DEFAULT 1,
+    fNEXTTRANS int NOT NULL DEFAULT 1,
+    fBODY text COLLATE TSQL NOT NULL DEFAULT '',
+    fCREATIONDATE datetime text COLLATE TSQL NOT NULL DEFAULT (strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime')),
+    fCREATORSUID smallint NOT NULL DEFAULT 0,
+    fTS rowversion NOT NULL DEFAULT (randomblob(8))
+);
+
+-- a rowversion changes on each update
+CREATE TRIGGER DOCS_TS AFTER UPDATE ON DOCS
+BEGIN
+    UPDATE DOCS SET fTS = randomblob(8) WHERE fISN = NEW.fISN;
+END;
+
+CREATE TABLE DOCSG (
+    fISN int NOT NULL,
+    fGRID char(12) COLLATE TSQL NOT NULL,
+    fROW int NOT NULL,
+    fCOL char(12) COLLATE TSQL NOT NULL,
+    fVALUE varchar(250) COLLATE TSQL NOT NULL DEFAULT '',
+    PRIMARY KEY (fISN, fGRID, fROW, fCOL)
+);
+
+CREATE TABLE DOCSIM (
+    fISN int NOT NULL,
+    fIMAGE char(8) COLLATE TSQL NOT NULL,
+    fVALUE image,
+    PRIMARY KEY (fISN, fIMAGE)
+);
+
+CREATE TABLE DOCLOG (
+    fISN int NOT NULL,
+    fSUID smallint NOT NULL,
+    fDATE datetime text COLLATE TSQL NOT NULL,
+    fOP char(1) COLLATE TSQL NOT NULL,
+    fSTATE smallint NOT NULL,
+    fSUIDCOR smallint NOT NULL DEFAULT -1,
+    fCOM varchar(64) COLLATE TSQL NOT NULL DEFAULT '',
+    fCOMPNAME varchar(32) COLLATE TSQL NOT NULL DEFAULT '',
+    fDCRID int NOT NULL DEFAULT -1
+);
+
+-- approval: the document's scheme and stage, the stage's approvers and their answers, the log
+CREATE TABLE APPRSTATUS (
+    fISN int PRIMARY KEY,
+    fSCHEME char(12) COLLATE TSQL NOT NULL,
+    fSTAGE char(12) COLLATE TSQL NOT NULL,
+    fSENDERSUID smallint NOT NULL,
+    fDOCNUM varchar(20) COLLATE TSQL NOT NULL DEFAULT '',
+    fDATE datetime text COLLATE TSQL,
+    fSUM money NOT NULL DEFAULT 0,
+    fCOMMENT varchar(250) COLLATE TSQL NOT NULL DEFAULT '',
+    fDATESENT datetime text COLLATE TSQL NOT NULL DEFAULT (strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime'))
+);
+
+CREATE TABLE APPRSTAGESTATUS (
+    fISN int NOT NULL,
+    fSUID char(4) COLLATE TSQL,
+    fRESPONSE char(1) COLLATE TSQL NOT NULL DEFAULT '0',
+    fAPPROVERID char(12) COLLATE TSQL
+);
+
+CREATE TABLE APPRSTAGEUSERS (
+    fSTAGECODE char(12) COLLATE TSQL NOT NULL,
+    fSUBSTAGEISN int NOT NULL,
+    fSUID char(4) COLLATE TSQL NOT NULL,
+    fRAPPRCOUNT int NOT NULL DEFAULT 1
+);
+
+CREATE TABLE APPRLOG (
+    fISN int NOT NULL,
+    fSUID smallint NOT NULL,
+    fACTION char(2) COLLATE TSQL NOT NULL,
+    fCOMMENT varchar(8000) COLLATE TSQL NOT NULL DEFAULT '',
+    fCOMPNAME varchar(32) COLLATE TSQL NOT NULL DEFAULT '',
+    fDATE datetime text COLLATE TSQL NOT NULL DEFAULT (strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime'))
+);
+
+-- approval settings by parameter, document type and user (asfe_GetApprovalParam)
+CREATE TABLE APPRPARAMS (
+    fPARID char(20) COLLATE TSQL NOT NULL,
+    fDOCTYPE char(8) COLLATE TSQL NOT NULL,
+    fSUID smallint NOT NULL DEFAULT -1,
+    fVALUE bit NOT NULL DEFAULT 0
+);
+
+-- ISNs handed out by asp_GetNewISN
+CREATE TABLE ISNS (
+    fISN int PRIMARY KEY
+);
+
+-- mails sent by msdb.dbo.sp_send_dbmail
+CREATE TABLE sysmail_mailitems (
+    mailitem_id integer PRIMARY KEY AUTOINCREMENT,
+    profile_name varchar(128),
+    recipients varchar(8000),
+    copy_recipients varchar(8000),
+    blind_copy_recipients varchar(8000),
+    subject varchar(255),
+    body text,
+    body_format varchar(20),
+    send_request_date datetime text COLLATE TSQL NOT NULL DEFAULT (strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime'))
+);
+
+-- facts (the fixed-width fSPEC holds each accounting's details)
+CREATE TABLE HI (
+    fDATE datetime text COLLATE TSQL NOT NULL,
+    fTYPE char(2) COLLATE TSQL NOT NULL,
+    fOBJECT int NOT NULL,
+    fSUM money NOT NULL DEFAULT 0,
+    fCUR char(3) COLLATE TSQL NOT NULL DEFAULT '000',
+    fCURSUM money NOT NULL DEFAULT 0,
+    fOP char(5) COLLATE TSQL NOT NULL,
+    fBASE int NOT NULL DEFAULT 0,
+    fDBCR char(1) COLLATE TSQL NOT NULL DEFAULT 'D',
+    fADB int NOT NULL DEFAULT 0,
+    fACR int NOT NULL DEFAULT 0,
+    fSPEC varchar(255) COLLATE TSQL NOT NULL DEFAULT '',
+    fSUID smallint NOT NULL DEFAULT 0,
+    fTRANS int NOT NULL DEFAULT 0,
+    fBASEBRANCH char(3) COLLATE TSQL NOT NULL DEFAULT '000',
+    fBASEDEPART char(3) COLLATE TSQL NOT NULL DEFAULT '000'
+);
+
+CREATE TABLE EMPLBASE (
+    fEMPLDOCISN int NOT NULL,
+    fCDRDOCISN int NOT NULL,
+    fTABLENUMBER char(12) COLLATE TSQL NOT NULL,
+    fWRKPLC char(2) COLLATE TSQL NOT NULL DEFAULT 'WG',
+    fLASTNAME varchar(50) COLLATE TSQL NOT NULL DEFAULT '',
+    fFIRSTNAME varchar(50) COLLATE TSQL NOT NULL DEFAULT '',
+    fPATRONYMIC varchar(50) COLLATE TSQL NOT NULL DEFAULT '',
+    fELASTNAME varchar(50) COLLATE TSQL NOT NULL DEFAULT '',
+    fEFIRSTNAME varchar(50) COLLATE TSQL NOT NULL DEFAULT '',
+    fEPATRONYMIC varchar(50) COLLATE TSQL NOT NULL DEFAULT '',
+    fGENDEPARTMENT char(8) COLLATE TSQL NOT NULL DEFAULT '',
+    fPOSITION char(8) COLLATE TSQL NOT NULL DEFAULT '',
+    fRECRUITDATE datetime text COLLATE TSQL NOT NULL,
+    fDISMISSDATE datetime text COLLATE TSQL,
+    fSPECIALITY char(8) COLLATE TSQL NOT NULL DEFAULT '',
+    fPERSONALACCOUNT varchar(30) COLLATE TSQL NOT NULL DEFAULT ''
+);
+
+CREATE TABLE EMPLEXT (
+    fEMPLDOCISN int NOT NULL,
+    fCDRDOCISN int NOT NULL,
+    fTABLENUMBER char(12) COLLATE TSQL NOT NULL,
+    fSOCCARDNUM varchar(20) COLLATE TSQL NOT NULL DEFAULT '',
+    fIDDOCTYPE char(2) COLLATE TSQL NOT NULL DEFAULT '',
+    fIDDOCNUM varchar(20) COLLATE TSQL NOT NULL DEFAULT '',
+    fGIVENBY varchar(50) COLLATE TSQL NOT NULL DEFAULT '',
+    fGIVENSDATE datetime text COLLATE TSQL,
+    fGIVENEDATE datetime text COLLATE TSQL,
+    fPHONENUM1 varchar(20) COLLATE TSQL NOT NULL DEFAULT '',
+    fEMAIL varchar(50) COLLATE TSQL NOT NULL DEFAULT '',
+    fREGADDRESS2 varchar(150) COLLATE TSQL NOT NULL DEFAULT '',
+    fABIDADDRESS2 varchar(150) COLLATE TSQL NOT NULL DEFAULT ''
+);
+
+-- employees as the enterprise database sees them
+CREATE TABLE VFORNEWEMP (
+    fTABLENUMBER char(12) COLLATE TSQL NOT NULL,
+    fNAME varchar(150) COLLATE TSQL NOT NULL DEFAULT '',
+    fENAME varchar(150) COLLATE TSQL NOT NULL DEFAULT ''
+);
+
+CREATE TABLE MATERIALS (
+    fISN int NOT NULL,
+    fCODE char(30) COLLATE TSQL NOT NULL PRIMARY KEY,
+    fNAME varchar(100) COLLATE TSQL NOT NULL DEFAULT '',
+    fENAME varchar(100) COLLATE TSQL NOT NULL DEFAULT '',
+    fQNTUNIT char(3) COLLATE TSQL NOT NULL DEFAULT '',
+    fQNTUNITBRIEF char(6) COLLATE TSQL NOT NULL DEFAULT '',
+    fQNTUNITEBRIEF char(6) COLLATE TSQL NOT NULL DEFAULT '',
+    fACC char(12) COLLATE TSQL NOT NULL DEFAULT '',
+    fGROUP char(6) COLLATE TSQL NOT NULL DEFAULT '',
+    fPRICE money NOT NULL DEFAULT 0
+);
+
+-- calendars of the wages system (CalendarRepository)
+CREATE TABLE WGCALENDAR (
+    fDATE datetime text COLLATE TSQL NOT NULL PRIMARY KEY,
+    fWORKDAY char(1) COLLATE TSQL NOT NULL DEFAULT '1'
+);
+
+CREATE TABLE WGTABEL (
+    fTABLENUMBER char(12) COLLATE TSQL NOT NULL,
+    fCODE char(2) COLLATE TSQL NOT NULL,
+    fDATE datetime text COLLATE TSQL NOT NULL,
+    fHOURS real NOT NULL DEFAULT 0
+);
+
+CREATE TABLE WGSCHEDULE (
+    fCODE char(2) COLLATE TSQL NOT NULL,
+    fDATE datetime text COLLATE TSQL NOT NULL,
+    fHOURS real NOT NULL DEFAULT 0
+);
+
+-- contracts as approval stores them (ContractRepository.StoreContract)
+CREATE TABLE CONTRACTS (
+    fOBJECT int NOT NULL,
+    fCODE varchar(30) COLLATE TSQL NOT NULL,
+    fNAME varchar(150) COLLATE TSQL NOT NULL DEFAULT '',
+    fALTCODE varchar(30) COLLATE TSQL NOT NULL DEFAULT '',
+    fENAME varchar(150) COLLATE TSQL NOT NULL DEFAULT '',
+    fPARTNER varchar(12) COLLATE TSQL NOT NULL DEFAULT '',
+    fVATTYPE char(1) COLLATE TSQL NOT NULL DEFAULT '',
+    fSTARTDATE datetime text COLLATE TSQL,
+    fENDDATE datetime text COLLATE TSQL,
+    fCONTRTYPE char(1) COLLATE TSQL NOT NULL DEFAULT '',
+    fGROUP varchar(12) COLLATE TSQL NOT NULL DEFAULT '',
+    fCUR char(3) COLLATE TSQL NOT NULL DEFAULT '',
+    fPROJECT varchar(12) COLLATE TSQL NOT NULL DEFAULT '',
+    fOTHERGROUP varchar(12) COLLATE TSQL NOT NULL DEFAULT '',
+    fCONTRSUM money NOT NULL DEFAULT 0,
+    fDEBTLIMIT money NOT NULL DEFAULT 0,
+    fPMTDAYLIMIT int NOT NULL DEFAULT 0,
+    fCURRENTSTATUS varchar(2) COLLATE TSQL NOT NULL DEFAULT '',
+    fRESP varchar(12) COLLATE TSQL NOT NULL DEFAULT '',
+    fSIGNDEP varchar(12) COLLATE TSQL NOT NULL DEFAULT '',
+    fLOCATION varchar(50) COLLATE TSQL NOT NULL DEFAULT '',
+    fREMINDERDAY int NOT NULL DEFAULT 0,
+    fCLOSED bit NOT NULL DEFAULT 0,
+    fSUID smallint NOT NULL DEFAULT 0,
+    fBRANCH char(3) COLLATE TSQL NOT NULL DEFAULT '',
+    fDEPART char(3) COLLATE TSQL NOT NULL DEFAULT '',
+    fVALIDATIONDATE datetime text COLLATE TSQL,
+    fDATECLOSED datetime text COLLATE TSQL,
+    fPARTNERSETTLACC varchar(30) COLLATE TSQL NOT NULL DEFAULT '',
+    fOURSETTLACC varchar(30) COLLATE TSQL NOT NULL DEFAULT '',
+    fEXPSACCRUE bit NOT NULL DEFAULT 0
 );
