@@ -25,6 +25,7 @@ namespace SqlServerStub
             connection.CreateFunction("tsql_month", (object date) => date == null ? (long?)null : Values.ToDateTime(date).Month);
             connection.CreateFunction("tsql_day", (object date) => date == null ? (long?)null : Values.ToDateTime(date).Day);
             connection.CreateFunction("tsql_replicate", (string text, long n) => text == null ? null : string.Concat(Enumerable.Repeat(text, (int)Math.Max(n, 0))));
+            connection.CreateFunction("tsql_stuff", (string text, long start, long length, string replacement) => Stuff(text, start, length, replacement));
             connection.CreateFunction("tsql_space", (long n) => new string(' ', (int)Math.Max(n, 0)));
             connection.CreateFunction("asf_RekvValue", (string body, string name) => RekvValue(body, name));
             connection.CreateFunction("asfe_GetApprovalParam", (string parameter, string docType, object suid) => ApprovalParam(connection, parameter, docType, suid));
@@ -75,6 +76,16 @@ namespace SqlServerStub
             command.Parameters.AddWithValue("@docType", docType ?? "");
             command.Parameters.AddWithValue("@suid", suid == null || suid is DBNull ? -1L : Values.ToLong(suid));
             return Values.ToLong(command.ExecuteScalar() ?? 0L);
+        }
+
+        private static string Stuff(string text, long start, long length, string replacement)
+        {
+            if (text == null || start < 1 || start > text.Length + 1 || length < 0)
+            {
+                return null;
+            }
+            int index = (int)start - 1;
+            return text.Remove(index, (int)Math.Min(length, text.Length - index)).Insert(index, replacement ?? "");
         }
 
         private static long CharIndex(string needle, string text, long start)

@@ -50,7 +50,8 @@ namespace SqlServerStub
             ["datediff"] = "tsql_datediff",
             ["replicate"] = "tsql_replicate",
             ["space"] = "tsql_space",
-            ["str"] = "tsql_str"
+            ["str"] = "tsql_str",
+            ["stuff"] = "tsql_stuff"
         };
 
         public static List<Statement> Translate(string tsql)
@@ -307,12 +308,76 @@ namespace SqlServerStub
                 cleaned.Add(t);
             }
 
+            for (int p = cleaned.FindIndex(x => x.Is("pivot")); p >= 0; p = cleaned.FindIndex(x => x.Is("pivot")))
+            {
+                cleaned = Unpivot(cleaned, p);
+            }
+
             string sql = Emit(cleaned, 0, cleaned.Count);
             if (limit != null)
             {
                 sql += " LIMIT " + limit;
             }
             return sql;
+        }
+
+        /// <summary>
+        /// (derived) d PIVOT (agg(value) FOR column IN ([a], [b])) p becomes a grouped derived table:
+        /// (SELECT rest, agg(CASE WHEN column = 'a' THEN value END) AS [a], ... FROM (derived) d GROUP BY rest) p
+        /// where rest are the derived table's other columns.
+        /// </summary>
+        private static List<Tok> Unpivot(List<Tok> tokens, int pivot)
+        {
+            int alias = Prev(tokens, pivot);
+            int derivedClose = Prev(tokens, alias);
+            int derivedOpen = derivedClose;
+            for (int depth = 0; derivedOpen >= 0; derivedOpen--)
+            {
+                if (tokens[derivedOpen].Type == TSqlTokenType.RightParenthesis) depth++;
+                if (tokens[derivedOpen].Type == TSqlTokenType.LeftParenthesis && --depth == 0) break;
+            }
+            int open = Next(tokens, pivot);
+            int close = Close(tokens, open);
+            int newAlias = Next(tokens, close);
+
+            var inner = tokens.Skip(open + 1).Take(close - open - 1).Where(t => t.Type != TSqlTokenType.WhiteSpace).ToList();
+            string aggregate = inner[0].Text;
+            string value = inner[2].Text;
+            string column = inner[5].Text;
+            var names = inner.Skip(8).TakeWhile(t => t.Type != TSqlTokenType.RightParenthesis)
+                             .Where(t => t.Type != TSqlTokenType.Comma).Select(t => t.Text.Trim('[', ']')).ToList();
+
+            // the derived table's columns, but the pivoted and the aggregated one
+            var select = tokens.Skip(derivedOpen + 1).Take(derivedClose - derivedOpen - 1).ToList();
+            int from = TopLevel(select, 0, select.Count, TSqlTokenType.From);
+            var rest = new List<string>();
+            string last = null;
+            for (int i = 1; i <= from; i++)
+            {
+                if (i == from || select[i].Type == TSqlTokenType.Comma)
+                {
+                    if (last != null && !last.Equals(value, StringComparison.OrdinalIgnoreCase) && !last.Equals(column, StringComparison.OrdinalIgnoreCase))
+                    {
+                        rest.Add(last);
+                    }
+                    last = null;
+                }
+                else if (IsName(select[i]))
+                {
+                    last = select[i].Text;
+                }
+            }
+
+            var head = "(SELECT " + string.Concat(rest.Select(r => r + ", "))
+                       + string.Join(", ", names.Select(n => $"{aggregate}(CASE WHEN {column} = '{n.Replace("'", "''")}' THEN {value} END) AS [{n}]"))
+                       + " FROM ";
+            var tail = " GROUP BY " + (rest.Count > 0 ? string.Join(", ", rest) : "1") + ") ";
+            var result = tokens.Take(derivedOpen).ToList();
+            result.Add(new Tok { Type = TSqlTokenType.None, Text = head });
+            result.AddRange(tokens.Skip(derivedOpen).Take(alias - derivedOpen + 1));
+            result.Add(new Tok { Type = TSqlTokenType.None, Text = tail });
+            result.AddRange(tokens.Skip(newAlias));
+            return result;
         }
 
         private static bool IsName(Tok t) => t.Type == TSqlTokenType.Identifier || t.Type == TSqlTokenType.QuotedIdentifier;

@@ -43,6 +43,8 @@ INSERT INTO FOLDERS (fFOLDERID, fNAME, fKEY, fISN, fCOM, fECOM, fSPEC) VALUES
     ('WgCodRs', 'WgCodRs', '951', 0, 'Payable', 'Payable', '                                 0      '),
     ('WgCodRs', 'WgCodRs', '971', 0, 'Paid to card', 'Paid to card', '                                 0      '),
     ('VacationApplication', 'VacAppl', '5001', 5001, 'Summer', '', ''),
+    ('VacationApplication', 'VacAppl', '5002', 5002, 'Family trip', '', ''),
+    ('VacationApplication', 'VacAppl', '5003', 5003, 'Rest', '', ''),
     ('AppSch', 'AppSch', 'VACSCH', 6101, '²ñÓ³Ïáõñ¹Ç Ñ³ëï³ïáõÙ', 'Vacation approval', ''),
     ('AppStage', 'AppStage', 'VACST1', 6102, 'Ô»Ï³í³ñ', 'Head', '');
 
@@ -65,15 +67,28 @@ INSERT INTO DOCS (fISN, fNAME, fSTATE, fBODY, fCREATIONDATE, fCREATORSUID) VALUE
     (5001, 'VacAppl', 1, char(13, 10) || 'EMPLNUMBER:00034 ' || char(13, 10) || 'STARTDATE:20240610 ' || char(13, 10) || 'ENDDATE:20240614 ' || char(13, 10) ||
      'UNPAIDLEAVE:0 ' || char(13, 10) || 'COMMENT:Summer ' || char(13, 10) || 'APPRSTATUS:1 ' || char(13, 10) || 'CHECKEDSTATUS:1 ' || char(13, 10) ||
      'LEAVEISN:-1 ' || char(13, 10), '2024-05-20 09:30:00.000', 9),
+    (5002, 'VacAppl', 1, char(13, 10) || 'EMPLNUMBER:00034 ' || char(13, 10) || 'STARTDATE:20240715 ' || char(13, 10) || 'ENDDATE:20240719 ' || char(13, 10) ||
+     'UNPAIDLEAVE:1 ' || char(13, 10) || 'COMMENT:Family trip ' || char(13, 10) || 'APPRSTATUS:1 ' || char(13, 10) || 'CHECKEDSTATUS:1 ' || char(13, 10) ||
+     'LEAVEISN:-1 ' || char(13, 10), '2024-05-21 09:30:00.000', 9),
+    (5003, 'VacAppl', 1, char(13, 10) || 'EMPLNUMBER:00034 ' || char(13, 10) || 'STARTDATE:20240819 ' || char(13, 10) || 'ENDDATE:20240823 ' || char(13, 10) ||
+     'UNPAIDLEAVE:1 ' || char(13, 10) || 'COMMENT:Rest ' || char(13, 10) || 'APPRSTATUS:1 ' || char(13, 10) || 'CHECKEDSTATUS:1 ' || char(13, 10) ||
+     'LEAVEISN:-1 ' || char(13, 10), '2024-05-21 09:30:00.000', 9),
     (6101, 'AppSch', 1, 'NTFAPPR:0' || char(13, 10) || 'NTFSA:0' || char(13, 10) || 'NTFCA:0' || char(13, 10) || 'NTFSR:0' || char(13, 10) || 'NTFCR:0' || char(13, 10), '2020-01-01 00:00:00.000', 1);
 
 -- vacation application 5001 of employee 00034, sent by user 9, waits for user 7 at the only stage of scheme VACSCH
 INSERT INTO DOCSG (fISN, fGRID, fROW, fCOL, fVALUE) VALUES (6101, 'APPRSTAGES', 1, 'NUMBER', '1'), (6101, 'APPRSTAGES', 1, 'CODE', 'VACST1'),
     (6101, 'DOCTYPES', 1, 'CODE', 'VacAppl');
 INSERT INTO APPRSTATUS (fISN, fSCHEME, fSTAGE, fSENDERSUID, fDOCNUM, fDATE, fSUM, fCOMMENT, fDATESENT) VALUES
-    (5001, 'VACSCH', 'VACST1', 9, '', '2024-06-10 00:00:00.000', 0, 'Summer', '2024-05-20 09:35:00.000');
-INSERT INTO APPRSTAGESTATUS (fISN, fSUID, fRESPONSE, fAPPROVERID) VALUES (5001, '7', '0', NULL);
+    (5001, 'VACSCH', 'VACST1', 9, '', '2024-06-10 00:00:00.000', 0, 'Summer', '2024-05-20 09:35:00.000'),
+    (5002, 'VACSCH', 'VACST1', 9, '', '2024-07-15 00:00:00.000', 0, 'Family trip', '2024-05-21 09:35:00.000'),
+    (5003, 'VACSCH', 'VACST1', 9, '', '2024-08-19 00:00:00.000', 0, 'Rest', '2024-05-21 09:36:00.000');
+INSERT INTO APPRSTAGESTATUS (fISN, fSUID, fRESPONSE, fAPPROVERID) VALUES (5001, '7', '0', NULL), (5002, '7', '0', NULL), (5003, '7', '0', NULL);
 INSERT INTO APPRSTAGEUSERS (fSTAGECODE, fSUBSTAGEISN, fSUID, fRAPPRCOUNT) VALUES ('VACST1', 6102, '7', 1);
 INSERT INTO APPRLOG (fISN, fSUID, fACTION, fCOMMENT, fCOMPNAME, fDATE) VALUES (5001, 9, '01', 'Summer', 'MOBILE', '2024-05-20 09:35:00.000');
 INSERT INTO APPRPARAMS (fPARID, fDOCTYPE, fSUID, fVALUE) VALUES ('HASAPPROVALPHASE', 'VacAppl', -1, 1), ('HASCHECKPHASE', 'VacAppl', -1, 0);
 INSERT INTO USERPARAMS (fSUID, fPARID, fVALUE) VALUES (7, 'EMAILADDRESS', 'anna@quatavik.example'), (9, 'EMAILADDRESS', 'davit@quatavik.example');
+
+-- document definition of the vacation application (SYSDEF.fDESCR)
+UPDATE SYSDEF SET fDESCR = 'DOCUMENT{NAME=VacAppl;CAPTION=²ñÓ³Ïáõñ¹Ç ¹ÇÙáõÙ;ECAPTION=Vacation application;PAGE{NAME=P1;};REKVIZIT{NAME=EMPLNUMBER;CAPTION=²ßË³ï³ÏÇó;ECAPTION=Employee;TYPE=Folder(Employee,12);};REKVIZIT{NAME=STARTDATE;CAPTION=êÏÇ½µ;ECAPTION=Start date;TYPE=Date;};REKVIZIT{NAME=ENDDATE;CAPTION=²í³ñï;ECAPTION=End date;TYPE=Date;};REKVIZIT{NAME=UNPAIDLEAVE;CAPTION=âí×³ñíáÕ;ECAPTION=Unpaid leave;TYPE=Boolean;};REKVIZIT{NAME=COMMENT;CAPTION=Ø»ÏÝ³µ³ÝáõÃÛáõÝ;ECAPTION=Comment;TYPE=C(150);};REKVIZIT{NAME=APPRSTATUS;CAPTION=Ð³ëï³ïÙ³Ý Ï³ñ·³íÇ×³Ï;ECAPTION=Approval status;TYPE=C(1);};REKVIZIT{NAME=CHECKEDSTATUS;CAPTION=êïáõ·í³Í;ECAPTION=Checked;TYPE=C(1);};REKVIZIT{NAME=LEAVEISN;CAPTION=²ñÓ³Ïáõñ¹;ECAPTION=Leave;TYPE=N(10,0);};};SCRIPT{};' WHERE fSYSTYPE = 0 AND fNAME = 'VacAppl';
+INSERT INTO FOLDERS (fFOLDERID, fNAME, fKEY, fISN, fCOM, fECOM, fSPEC) VALUES ('Employee', 'Employee', '00012', 1001, 'ä»ïñáëÛ³Ý ²ÝÝ³', 'Petrosyan Anna', ''),
+    ('Employee', 'Employee', '00034', 1002, 'ê³ñ·ëÛ³Ý ¸³íÇÃ', 'Sargsyan Davit', '');
