@@ -163,3 +163,15 @@ INSERT INTO APPRSTATUS (fISN, fSCHEME, fSTAGE, fSENDERSUID, fDOCNUM, fDATE, fSUM
     (7004, 'RTSCH', 'RTST1', 8, 'A1234567', '2024-05-25 00:00:00.000', 30000, 'Paper invoice', '2024-05-25 10:35:00.000');
 INSERT INTO APPRSTAGESTATUS (fISN, fSUID, fRESPONSE, fAPPROVERID) VALUES (7004, '5', '0', NULL);
 INSERT INTO APPRPARAMS (fPARID, fDOCTYPE, fSUID, fVALUE) VALUES ('HASAPPROVALPHASE', 'RecTaxAc', -1, 1), ('HASCHECKPHASE', 'RecTaxAc', -1, 0);
+
+-- purchase request 7006 and invoice 7007 that wait for user 5 as well
+INSERT INTO DOCS (fISN, fNAME, fSTATE, fNEXTTRANS, fBODY, fCREATIONDATE, fCREATORSUID) VALUES
+    (7006, 'PurchReq', 1, 1, 'FILIAL:000' || char(13, 10) || 'DIVISION:01' || char(13, 10) || 'DATE:20240527' || char(13, 10) || 'DOCNUM:PR-0002' || char(13, 10) || 'CUR:AMD' || char(13, 10) || 'BUDGET:B24' || char(13, 10) || 'BITEM:OFF' || char(13, 10) || 'EXPCENTER:D01' || char(13, 10) || 'REQPERS:00051' || char(13, 10) || 'DUEDATE:' || char(13, 10) || 'PRIORITY:1' || char(13, 10) || 'COMMENT:Chairs' || char(13, 10) || 'ISCMPLMT:0' || char(13, 10) || 'ISCMPLS:0' || char(13, 10) || 'APPRSTATUS:1' || char(13, 10) || 'MTSUMALL:0' || char(13, 10) || 'SRVSUMALL:0' || char(13, 10) || '', '2024-05-27 11:00:00.000', 8),
+    (7007, 'RecTaxAc', 1, 1, 'SUBMISSIONDATE:20240528' || char(13, 10) || 'SUPPDATE:20240527' || char(13, 10) || 'TAXSERIA:A' || char(13, 10) || 'TAXNUMBER:7654321' || char(13, 10) || 'ADDITIONAL:' || char(13, 10) || 'SIGNINGDATE:20240528' || char(13, 10) || 'SIGNINGTIME:11:00' || char(13, 10) || 'SNAME:Paper World LLC' || char(13, 10) || 'APPRSTATUS:1' || char(13, 10) || 'CHECKEDSTATUS:1' || char(13, 10) || '', '2024-05-28 11:30:00.000', 8);
+INSERT INTO FOLDERS (fFOLDERID, fNAME, fKEY, fISN, fCOM, fECOM, fSPEC) VALUES
+    ('PurchReq', 'PurchReq', 'PR-0002', 7006, 'Chairs', '', '20240527                     1100                           '),
+    ('RecTaxAc', 'RecTaxAc', 'A7654321', 7007, 'Paper World LLC', '', '20240528                                                                                                                                                                                                                                 1      ');
+INSERT INTO APPRSTATUS (fISN, fSCHEME, fSTAGE, fSENDERSUID, fDOCNUM, fDATE, fSUM, fCOMMENT, fDATESENT) VALUES
+    (7006, 'PRSCH', 'PRST1', 8, 'PR-0002', '2024-05-27 00:00:00.000', 0, 'Chairs', '2024-05-27 11:05:00.000'),
+    (7007, 'RTSCH', 'RTST1', 8, 'A7654321', '2024-05-28 00:00:00.000', 12000, 'Second invoice', '2024-05-28 11:35:00.000');
+INSERT INTO APPRSTAGESTATUS (fISN, fSUID, fRESPONSE, fAPPROVERID) VALUES (7006, '5', '0', NULL), (7007, '5', '0', NULL);

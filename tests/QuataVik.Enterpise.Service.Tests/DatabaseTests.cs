@@ -21,13 +21,6 @@ namespace QuataVik.Enterpise.Service.Tests
             this.fixture = fixture;
         }
 
-        private async Task<JsonElement> GetJsonAsync(string uri)
-        {
-            var response = await fixture.Client.SendAsync(fixture.Request(HttpMethod.Get, uri));
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
-        }
-
         [Theory]
         [InlineData("api/Information/DBInfo", "AS8X_ENTERPRISE", "QuataVik Trading CJSC", "8.2.417")]
         [InlineData("api/Information/WagesDBInfo", "AS8X_WAGES", "QuataVik Trading CJSC Payroll", "5.1.122")]
@@ -43,7 +36,7 @@ namespace QuataVik.Enterpise.Service.Tests
         [Fact]
         public async Task CurrencyListsTheCurrenciesAndFindsOneByCode()
         {
-            var list = await GetJsonAsync("api/Currency");
+            var list = await fixture.GetJsonAsync("api/Currency");
             var codes = new List<string>();
             foreach (var currency in list.EnumerateArray())
             {
@@ -51,7 +44,9 @@ namespace QuataVik.Enterpise.Service.Tests
             }
             Assert.Equal(new[] { "AMD", "EUR", "USD" }, codes);
 
-            var usd = await GetJsonAsync("api/Currency/USD");
+            Assert.Equal("Հայկական դրամ", list[0].GetProperty("name").GetString());
+
+            var usd = await fixture.GetJsonAsync("api/Currency/USD");
             Assert.Equal("US dollar", usd.GetProperty("name").GetString());
             Assert.Equal("USD", usd.GetProperty("iso").GetString());
 

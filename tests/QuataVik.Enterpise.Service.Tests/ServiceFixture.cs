@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Data.SqlClient;
+using System.Net;
 using System.Net.Http;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -52,6 +55,52 @@ namespace QuataVik.Enterpise.Service.Tests
             Configuration = host.Services.GetRequiredService<IConfiguration>();
             var address = host.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             Client = new HttpClient { BaseAddress = new Uri(address) };
+        }
+
+        /// <summary>
+        /// Rows that a query reads from one of the databases, as the service connects to it.
+        /// </summary>
+        public async Task<List<object[]>> QueryAsync(string database, string sql)
+        {
+            string connectionString = SQLServerDBService.CreateConnectionString(Configuration["db:server"], Configuration[database],
+                                                                                Configuration["db:user"], Configuration["db:password"]);
+            using var connection = new SqlConnection(connectionString);
+            await connection.OpenAsync();
+            using var command = new SqlCommand(sql, connection);
+            using var reader = await command.ExecuteReaderAsync();
+            var rows = new List<object[]>();
+            while (await reader.ReadAsync())
+            {
+                var row = new object[reader.FieldCount];
+                reader.GetValues(row);
+                rows.Add(row);
+            }
+            return rows;
+        }
+
+        /// <summary>
+        /// A JSON answer of the service to the token's user.
+        /// </summary>
+        public async Task<JsonElement> GetJsonAsync(string uri, User user = null, string language = null)
+        {
+            var request = Request(HttpMethod.Get, uri, user);
+            if (language != null)
+            {
+                request.Headers.Add("Accept-Language", language);
+            }
+            var response = await Client.SendAsync(request);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+        }
+
+        /// <summary>
+        /// POSTs a comment as the JSON string body, with the token of the user.
+        /// </summary>
+        public async Task<HttpResponseMessage> PostCommentAsync(string uri, string comment, User user = null)
+        {
+            var request = Request(HttpMethod.Post, uri, user);
+            request.Content = new StringContent(JsonSerializer.Serialize(comment), System.Text.Encoding.UTF8, "application/json");
+            return await Client.SendAsync(request);
         }
 
         /// <summary>

@@ -1,0 +1,76 @@
+using System.Linq;
+using System.Net;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace QuataVik.Enterpise.Service.Tests
+{
+    /// <summary>
+    /// Documents with their fields and grids as their definitions describe them, and their approval.
+    /// </summary>
+    [Collection("Service")]
+    public class DocsTests
+    {
+        private readonly ServiceFixture fixture;
+
+        public DocsTests(ServiceFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        private static JsonElement Field(JsonElement doc, string name)
+        {
+            return doc.GetProperty("fields").EnumerateArray().Single(f => f.GetProperty("name").GetString() == name);
+        }
+
+        [Theory]
+        [InlineData("PurchReq", 7006, "DIVISION", "Head office", "01")]
+        [InlineData("IODemReq", 7002, "REQUESTER", "Supply department", "D01")]
+        [InlineData("CnCont", 7003, "PARTNAME", "P0007", "")]
+        [InlineData("RecTaxAc", 7004, "APPRINFOSENDER", "Gor Manukyan", "8")]
+        [InlineData("SOOrder", 7005, "SUPPLNAME", "Paper World LLC", "")]
+        [InlineData("VacAppl", 5004, "EMPLNAME", "Sargsyan Davit", "")]
+        public async Task DocsShowEachDocumentTypeWithItsLookups(string docType, int isn, string field, string value, string code)
+        {
+            var doc = await fixture.GetJsonAsync($"api/Docs/{docType}?isn={isn}");
+            Assert.Equal(docType, doc.GetProperty("docType").GetString());
+            Assert.Equal(isn, doc.GetProperty("isn").GetInt32());
+            Assert.Equal(value, Field(doc, field).GetProperty("value").GetString());
+            Assert.Equal(code, Field(doc, field).GetProperty("code").GetString());
+            var orders = doc.GetProperty("fields").EnumerateArray().Select(f => f.GetProperty("name").GetString()).ToList();
+            Assert.NotEmpty(orders);
+        }
+
+        [Fact]
+        public async Task DocsConvertFieldsAndGridsByTheirTypes()
+        {
+            var doc = await fixture.GetJsonAsync("api/Docs/RecTaxAc?isn=7004", language: "hy-AM");
+            Assert.Equal("Ստացված հաշիվ-ապրանքագիր", doc.GetProperty("caption").GetString());
+            Assert.Equal("2024-05-24T00:00:00", Field(doc, "SUPPDATE").GetProperty("value").GetString());
+            Assert.Equal("Ստուգել գները", Field(doc, "MEMO").GetProperty("value").GetString());
+            var row = doc.GetProperty("grids")[0].GetProperty("rows")[0];
+            Assert.Equal(10m, row.EnumerateArray().Single(c => c.GetProperty("name").GetString() == "PRCOUNT").GetProperty("value").GetDecimal());
+
+            var purchase = await fixture.GetJsonAsync("api/Docs/PurchReq?isn=7006");
+            Assert.Equal(JsonValueKind.String, Field(purchase, "DUEDATE").GetProperty("value").ValueKind);
+            Assert.Equal("0001-01-01T00:00:00", Field(purchase, "DUEDATE").GetProperty("value").GetString());
+        }
+
+        [Fact]
+        public async Task InvoiceIsApprovedAndRejectedThroughTheDocument()
+        {
+            Assert.Equal(HttpStatusCode.OK, (await fixture.PostCommentAsync("api/Docs/RecTaxAc/Approve?isn=7004", "Checked")).StatusCode);
+            var approved = await fixture.QueryAsync("db:database", "SELECT d.fSTATE, d.fBODY, f.fSPEC FROM DOCS d JOIN FOLDERS f ON f.fISN = d.fISN AND f.fFOLDERID = 'RecTaxAc' WHERE d.fISN = 7004");
+            Assert.Equal(2L, System.Convert.ToInt64(approved[0][0]));
+            Assert.Contains("APPRSTATUS:2", (string)approved[0][1]);
+            Assert.Equal('2', ((string)approved[0][2])[233]);
+
+            Assert.Equal(HttpStatusCode.OK, (await fixture.PostCommentAsync("api/Docs/RecTaxAc/Reject?isn=7007", "Wrong sum")).StatusCode);
+            var rejected = await fixture.QueryAsync("db:database", "SELECT d.fSTATE, f.fSPEC FROM DOCS d JOIN FOLDERS f ON f.fISN = d.fISN AND f.fFOLDERID = 'RecTaxAc' WHERE d.fISN = 7007");
+            Assert.Equal(1L, System.Convert.ToInt64(rejected[0][0]));
+            Assert.Equal('3', ((string)rejected[0][1])[233]);
+            Assert.Empty(await fixture.QueryAsync("db:database", "SELECT fISN FROM APPRSTATUS WHERE fISN IN (7004, 7007)"));
+        }
+    }
+}
