@@ -17,7 +17,10 @@ namespace SqlServerStub
             ["asp_GetNewISN"] = GetNewIsn,
             ["asp_UpdateDoc"] = UpdateDoc,
             ["asp_WriteToLog"] = WriteToLog,
-            ["sp_send_dbmail"] = SendDbMail
+            ["sp_send_dbmail"] = SendDbMail,
+            ["aspe_LoadMaterialDesc"] = LoadMaterialDesc,
+            ["aspe_StoreOrderOp"] = StoreOrderOp,
+            ["aspe_StoreOrderHIOp"] = StoreOrderHIOp
         };
 
         private static object Arg(Dictionary<string, Parameter> args, string name)
@@ -128,6 +131,138 @@ namespace SqlServerStub
                  ("@isn", Arg(args, "ISN")), ("@suid", Arg(args, "SUID")), ("@date", DateTime.Now), ("@op", Arg(args, "OP")),
                  ("@state", Arg(args, "STATE")), ("@suidcor", Arg(args, "SUIDCOR") ?? -1L), ("@com", Arg(args, "COM") ?? ""),
                  ("@compname", Arg(args, "COMPNAME") ?? ""), ("@dcrid", Arg(args, "DCRID") ?? -1L));
+        }
+
+        /// <summary>
+        /// A material by ISN (Mode 1) or code (Mode 2) with its units and prices; ISN -1 or an empty code when
+        /// there is none. The properties that the stand-in's MATERIALS does not hold answer empty, 0 or false.
+        /// </summary>
+        private static void LoadMaterialDesc(Session session, Dictionary<string, Parameter> args, TokenWriter answer)
+        {
+            bool byIsn = Values.ToLong(Arg(args, "Mode")) == 1;
+            var row = Rows(session, @"SELECT fISN, fCODE, fNAME, fENAME, fQNTUNIT, fQNTUNITBRIEF, fQNTUNITEBRIEF, fACC, fGROUP, fPRICE FROM MATERIALS
+                                      WHERE (@byIsn = 1 AND fISN = @isn) OR (@byIsn = 0 AND fCODE = @code COLLATE TSQL)",
+                           ("@byIsn", byIsn ? 1 : 0), ("@isn", Arg(args, "ISN") ?? -1L), ("@code", Arg(args, "Code") ?? "")).FirstOrDefault();
+            foreach (var output in args.Values.Where(p => p.Output))
+            {
+                output.Value = output.Type == SqlType.Text ? "" : output.Type == SqlType.Bit ? (object)false : output.Type.Tds == SqlType.DecimalN ? 0m : (object)0L;
+            }
+            if (row == null)
+            {
+                Set(args, "ISN", -1L);
+                Set(args, "Code", "");
+                return;
+            }
+            Set(args, "ISN", row[0]);
+            Set(args, "Code", row[1]);
+            Set(args, "Name", row[2]);
+            Set(args, "Ename", row[3]);
+            Set(args, "QntUnitCode", row[4]);
+            Set(args, "DefaultQntUnitCode", row[4]);
+            Set(args, "QntUnitBrief", row[5]);
+            Set(args, "DefaultQntBrief", row[5]);
+            Set(args, "QntUnitEBrief", row[6]);
+            Set(args, "DefaultQntEBrief", row[6]);
+            Set(args, "Acc", row[7]);
+            Set(args, "MtGroup", row[8]);
+            Set(args, "SaleCurCode", "AMD");
+            Set(args, "SalePrice", Values.ToDecimal(row[9]));
+            Set(args, "SalePriceAMD", Values.ToDecimal(row[9]));
+            Set(args, "Requestable", true);
+        }
+
+        /// <summary>
+        /// An operation on a material row of an order: the row (order, material, price, unit and properties) is
+        /// found, or made where the accounting allows it; the operation is stored and, where it affects the rest,
+        /// the row's remainder moves (debit adds, credit takes), never below zero where the limit is checked.
+        /// ERRORCODE 1: no such row; 2: not enough remainder. ROWID: the row, -1 on error.
+        /// </summary>
+        private static void StoreOrderOp(Session session, Dictionary<string, Parameter> args, TokenWriter answer)
+        {
+            var key = new (string, object)[]
+            {
+                ("@order", Arg(args, "ORDERISN")), ("@mt", Arg(args, "MTISN")), ("@price", Arg(args, "PRICE")), ("@unit", Arg(args, "QNTUNITCODE") ?? ""),
+                ("@g1", Arg(args, "GROUP1") ?? ""), ("@g2", Arg(args, "GROUP2") ?? ""), ("@g3", Arg(args, "GROUP3") ?? ""),
+                ("@n1", Arg(args, "NUMBERPROPERTY1") ?? 0m), ("@n2", Arg(args, "NUMBERPROPERTY2") ?? 0m), ("@life", Arg(args, "LIFEDATE"))
+            };
+            var found = Rows(session, @"SELECT fROWID FROM ORDERROWID WHERE fORDERISN = @order AND fMTISN = @mt AND fPRICE = @price AND fQNTUNITCODE = @unit COLLATE TSQL
+                                        AND fGROUP1 = @g1 COLLATE TSQL AND fGROUP2 = @g2 COLLATE TSQL AND fGROUP3 = @g3 COLLATE TSQL
+                                        AND fNUMBERPROPERTY1 = @n1 AND fNUMBERPROPERTY2 = @n2 AND fLIFEDATE IS @life", key).FirstOrDefault();
+            long rowId;
+            if (found != null)
+            {
+                rowId = Values.ToLong(found[0]);
+            }
+            else if (Values.ToBool(Arg(args, "ALLOWCREATEID") ?? false))
+            {
+                rowId = Values.ToLong(Rows(session, "SELECT ifnull(max(fROWID), 0) + 1 FROM ORDERROWID")[0][0]);
+                Rows(session, @"INSERT INTO ORDERROWID (fROWID, fORDERISN, fMTISN, fPRICE, fQNTUNITCODE, fGROUP1, fGROUP2, fGROUP3, fNUMBERPROPERTY1, fNUMBERPROPERTY2, fLIFEDATE, fENDDATE, fRPERSON, fOWN)
+                                VALUES (@row, @order, @mt, @price, @unit, @g1, @g2, @g3, @n1, @n2, @life, @end, @person, @own)",
+                     key.Concat(new (string, object)[] { ("@row", rowId), ("@end", Arg(args, "ENDDATE")), ("@person", Arg(args, "RESPONSIBLEPERSON") ?? ""), ("@own", Arg(args, "OWN") ?? false) }).ToArray());
+            }
+            else
+            {
+                Set(args, "ROWID", -1L);
+                Set(args, "ERRORCODE", 1L);
+                return;
+            }
+
+            string type = Values.ToText(Arg(args, "TYPE"));
+            decimal quantity = Values.ToDecimal(Arg(args, "QUANTITY") ?? 0m) * (Values.ToText(Arg(args, "DBCR")) == "C" ? -1 : 1);
+            if (Values.ToBool(Arg(args, "AFFECTREST") ?? false))
+            {
+                var rest = Rows(session, "SELECT fQUANTITY FROM ORDERREST WHERE fROWID = @row AND fTYPE = @type COLLATE TSQL", ("@row", rowId), ("@type", type)).FirstOrDefault();
+                decimal remainder = (rest == null ? 0 : Values.ToDecimal(rest[0])) + quantity;
+                if (remainder < 0 && Values.ToBool(Arg(args, "CHECKLIMIT") ?? false))
+                {
+                    Set(args, "ROWID", -1L);
+                    Set(args, "ERRORCODE", 2L);
+                    return;
+                }
+                Rows(session, "INSERT OR REPLACE INTO ORDERREST (fROWID, fTYPE, fQUANTITY) VALUES (@row, @type, @rest)", ("@row", rowId), ("@type", type), ("@rest", remainder));
+            }
+            Rows(session, @"INSERT INTO ORDERROWS (fROWID, fTYPE, fDATE, fBASE, fOP, fDBCR, fQUANTITY, fQNTUNITCODEOP, fQUANTITYOP, fPRICEOP, fCORROWID, fTRANS2, fSPEC)
+                            VALUES (@row, @type, @date, @base, @op, @dbcr, @quantity, @unitop, @quantityop, @priceop, @cor, @trans2, @spec)",
+                 ("@row", rowId), ("@type", type), ("@date", Arg(args, "DATE")), ("@base", Arg(args, "BASE")), ("@op", Arg(args, "OP")), ("@dbcr", Arg(args, "DBCR")),
+                 ("@quantity", Arg(args, "QUANTITY") ?? 0m), ("@unitop", Arg(args, "QNTUNITCODEOP") ?? ""), ("@quantityop", Arg(args, "QUANTITYOP") ?? 0m),
+                 ("@priceop", Arg(args, "PRICEOP") ?? 0m), ("@cor", Arg(args, "CORROWID") ?? -1L), ("@trans2", Arg(args, "TRANS2") ?? -1L), ("@spec", Arg(args, "SPEC") ?? ""));
+            Set(args, "ROWID", rowId);
+            Set(args, "ERRORCODE", 0L);
+        }
+
+        /// <summary>
+        /// An operation on a service row of an order: the row (order, code, name, price within IgnSizeOfPrice)
+        /// is found or made, and the operation stored. RowId: the row; ErrorCode 0.
+        /// </summary>
+        private static void StoreOrderHIOp(Session session, Dictionary<string, Parameter> args, TokenWriter answer)
+        {
+            decimal price = Values.ToDecimal(Arg(args, "Price") ?? 0m);
+            decimal tolerance = Values.ToDecimal(Arg(args, "IgnSizeOfPrice") ?? 0m);
+            var found = Rows(session, @"SELECT fROWID FROM ORDERHIID WHERE fORDERISN = @order AND fCODE = @code COLLATE TSQL AND fNAME = @name COLLATE TSQL
+                                        AND fPRICE BETWEEN @low AND @high",
+                             ("@order", Arg(args, "OrderISN")), ("@code", Arg(args, "ObjectCode") ?? ""), ("@name", Arg(args, "ObjectName") ?? ""),
+                             ("@low", price - tolerance), ("@high", price + tolerance)).FirstOrDefault();
+            long rowId;
+            if (found != null)
+            {
+                rowId = Values.ToLong(found[0]);
+            }
+            else
+            {
+                rowId = Values.ToLong(Rows(session, "SELECT ifnull(max(fROWID), 0) + 1 FROM ORDERHIID")[0][0]);
+                Rows(session, @"INSERT INTO ORDERHIID (fROWID, fORDERISN, fCODE, fNAME, fQNTUNIT, fPRICE, fCUR, fENDDATE, fRPERSON)
+                                VALUES (@row, @order, @code, @name, @unit, @price, @cur, @end, @person)",
+                     ("@row", rowId), ("@order", Arg(args, "OrderISN")), ("@code", Arg(args, "ObjectCode") ?? ""), ("@name", Arg(args, "ObjectName") ?? ""),
+                     ("@unit", Arg(args, "QntUnit") ?? ""), ("@price", price), ("@cur", Arg(args, "Cur") ?? ""), ("@end", Arg(args, "EndDate")),
+                     ("@person", Arg(args, "ResponsiblePerson") ?? ""));
+            }
+            Rows(session, @"INSERT INTO ORDERHI (fROWID, fTYPE, fDATE, fBASE, fOP, fDBCR, fQUANTITY, fPRICEOP, fSUM, fSUID, fCORROWID, fSPEC)
+                            VALUES (@row, @type, @date, @base, @op, @dbcr, @quantity, @priceop, @sum, @suid, @cor, @spec)",
+                 ("@row", rowId), ("@type", Arg(args, "Type")), ("@date", Arg(args, "Date")), ("@base", Arg(args, "Base")), ("@op", Arg(args, "Op")),
+                 ("@dbcr", Arg(args, "DbCr")), ("@quantity", Arg(args, "Quantity") ?? 0m), ("@priceop", Arg(args, "PriceOP") ?? 0m), ("@sum", Arg(args, "Sum") ?? 0m),
+                 ("@suid", Arg(args, "SUID") ?? 0L), ("@cor", Arg(args, "CorRowId") ?? -1L), ("@spec", Arg(args, "Spec") ?? ""));
+            Set(args, "RowId", rowId);
+            Set(args, "ErrorCode", 0L);
         }
 
         /// <summary>

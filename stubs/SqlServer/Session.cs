@@ -71,12 +71,17 @@ namespace SqlServerStub
                             await tds.WriteMessageAsync(PacketType.TabularResult, attention.ToArray());
                             break;
                         default:
+                            Console.Error.WriteLine($"Packet type 0x{message.Type:X2} is not served; closing.");
                             return;
                     }
                 }
             }
             catch (Exception ex) when (ex is System.IO.IOException || ex is SocketException || ex is ObjectDisposedException)
             {
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine(ex);
             }
             finally
             {
@@ -198,6 +203,11 @@ namespace SqlServerStub
                 answer.Error(error.Number, 1, error.Severity, error.Message);
                 answer.Done(0xFD, TokenWriter.DoneError, 0);
             }
+            catch (Exception ex) when (!(ex is System.IO.IOException))
+            {
+                answer.Error(50000, 1, 16, ex.Message);
+                answer.Done(0xFD, TokenWriter.DoneError, 0);
+            }
             return answer.ToArray();
         }
 
@@ -241,6 +251,11 @@ namespace SqlServerStub
             catch (SqlError error)
             {
                 answer.Error(error.Number, 1, error.Severity, error.Message, procedure);
+                answer.Done(0xFE, TokenWriter.DoneError, 0);
+            }
+            catch (Exception ex) when (!(ex is System.IO.IOException))
+            {
+                answer.Error(50000, 1, 16, ex.Message, procedure);
                 answer.Done(0xFE, TokenWriter.DoneError, 0);
             }
             return answer.ToArray();
@@ -329,10 +344,6 @@ namespace SqlServerStub
                     columns[i].Type = SqlType.FromValue(sample);
                 }
             }
-            if (Environment.GetEnvironmentVariable("SQLSERVER_STUB_TRACE") == "1")
-            {
-                Console.WriteLine($"  -- {rows.Count} rows");
-            }
             answer.ColumnMetadata(columns);
             foreach (var row in rows)
             {
@@ -345,10 +356,6 @@ namespace SqlServerStub
         {
             var command = connection.CreateCommand();
             command.CommandText = sql;
-            if (Environment.GetEnvironmentVariable("SQLSERVER_STUB_TRACE") == "1")
-            {
-                Console.WriteLine(sql + "\n  -- " + string.Join(", ", parameters.Select(p => p.Name + "=" + Values.ToText(p.Value))));
-            }
             foreach (var parameter in parameters)
             {
                 if (!string.IsNullOrEmpty(parameter.Name) && sql.Contains(parameter.Name, StringComparison.OrdinalIgnoreCase))

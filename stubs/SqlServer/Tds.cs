@@ -229,23 +229,47 @@ namespace SqlServerStub
 
         public void Row(IList<Column> columns, object[] values)
         {
-            w.Write((byte)0xD1);
-            for (int i = 0; i < columns.Count; i++)
+            Whole(() =>
             {
-                Value(columns[i].Type, values[i]);
-            }
+                w.Write((byte)0xD1);
+                for (int i = 0; i < columns.Count; i++)
+                {
+                    Value(columns[i].Type, values[i]);
+                }
+            });
         }
 
         public void ReturnValue(ushort ordinal, string name, SqlType type, object value)
         {
-            w.Write((byte)0xAC);
-            w.Write(ordinal);
-            BVarChar(name);
-            w.Write((byte)0x01);
-            w.Write(0u);
-            w.Write((ushort)0x0009);
-            TypeInfo(type);
-            Value(type, value);
+            Whole(() =>
+            {
+                w.Write((byte)0xAC);
+                w.Write(ordinal);
+                BVarChar(name);
+                w.Write((byte)0x01);
+                w.Write(0u);
+                w.Write((ushort)0x0009);
+                TypeInfo(type);
+                Value(type, value);
+            });
+        }
+
+        // a token is written whole or not at all, so that an error token can follow
+        private void Whole(Action write)
+        {
+            w.Flush();
+            long mark = buffer.Length;
+            try
+            {
+                write();
+            }
+            catch
+            {
+                w.Flush();
+                buffer.SetLength(mark);
+                buffer.Position = mark;
+                throw;
+            }
         }
 
         private void TypeInfo(SqlType type)

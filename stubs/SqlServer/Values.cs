@@ -92,6 +92,7 @@ namespace SqlServerStub
             {
                 case long l: return l;
                 case double d: return (long)d;
+                case decimal money: return (long)money;
                 case bool b: return b ? 1 : 0;
                 case byte[] bytes: return bytes.Length;
             }
@@ -113,6 +114,10 @@ namespace SqlServerStub
 
         public static bool ToBool(object v)
         {
+            if (v is bool flag)
+            {
+                return flag;
+            }
             if (v is string s)
             {
                 s = s.Trim();
@@ -128,6 +133,8 @@ namespace SqlServerStub
             {
                 case long l: return l;
                 case double d: return d;
+                case decimal m: return (double)m;
+                case bool b: return b ? 1 : 0;
             }
             string s = Convert.ToString(v, CultureInfo.InvariantCulture).Trim();
             if (s.Length == 0)
@@ -147,6 +154,8 @@ namespace SqlServerStub
             {
                 case long l: return l;
                 case double d: return (decimal)d;
+                case decimal m: return m;
+                case bool b: return b ? 1 : 0;
             }
             string s = Convert.ToString(v, CultureInfo.InvariantCulture).Trim();
             if (s.Length == 0)

@@ -175,3 +175,28 @@ INSERT INTO APPRSTATUS (fISN, fSCHEME, fSTAGE, fSENDERSUID, fDOCNUM, fDATE, fSUM
     (7006, 'PRSCH', 'PRST1', 8, 'PR-0002', '2024-05-27 00:00:00.000', 0, 'Chairs', '2024-05-27 11:05:00.000'),
     (7007, 'RTSCH', 'RTST1', 8, 'A7654321', '2024-05-28 00:00:00.000', 12000, 'Second invoice', '2024-05-28 11:35:00.000');
 INSERT INTO APPRSTAGESTATUS (fISN, fSUID, fRESPONSE, fAPPROVERID) VALUES (7006, '5', '0', NULL), (7007, '5', '0', NULL);
+
+-- purchase request 7008 at its last stage for user 5, with a material and a service
+INSERT INTO DOCS (fISN, fNAME, fSTATE, fNEXTTRANS, fBODY, fCREATIONDATE, fCREATORSUID) VALUES (7008, 'PurchReq', 1, 1, 'FILIAL:000' || char(13, 10) || 'DIVISION:01' || char(13, 10) || 'DATE:20240529' || char(13, 10) || 'DOCNUM:PR-0003' || char(13, 10) || 'CUR:AMD' || char(13, 10) || 'BUDGET:B24' || char(13, 10) || 'BITEM:OFF' || char(13, 10) || 'EXPCENTER:D01' || char(13, 10) || 'REQPERS:00051' || char(13, 10) || 'DUEDATE:20240715' || char(13, 10) || 'PRIORITY:1' || char(13, 10) || 'COMMENT:Toner stock' || char(13, 10) || 'ISCMPLMT:0' || char(13, 10) || 'ISCMPLS:0' || char(13, 10) || 'APPRSTATUS:1' || char(13, 10) || 'MTSUMALL:90000' || char(13, 10) || 'SRVSUMALL:5000' || char(13, 10) || '', '2024-05-29 11:00:00.000', 8);
+INSERT INTO FOLDERS (fFOLDERID, fNAME, fKEY, fISN, fCOM, fECOM, fSPEC) VALUES
+    ('PurchReq', 'PurchReq', 'PR-0003', 7008, 'Toner stock', '', '20240529                     1000                           '),
+    ('SOBase', 'PurchReq', 'PR-0003', 7008, 'Toner stock', '', '                                            0000            ');
+INSERT INTO DOCSG (fISN, fGRID, fROW, fCOL, fVALUE) VALUES
+    (7008, 'MTLIST', 1, 'CODE', 'MT002'),
+    (7008, 'MTLIST', 1, 'NAME', 'Toner'),
+    (7008, 'MTLIST', 1, 'MEASURE', 'pcs'),
+    (7008, 'MTLIST', 1, 'QUANTITY', '5'),
+    (7008, 'MTLIST', 1, 'PRICE', '18000'),
+    (7008, 'MTLIST', 1, 'SUM', '90000'),
+    (7008, 'MTLIST', 1, 'DESCR', 'Black'),
+    (7008, 'MTLIST', 1, 'DUEDATE', '20240715'),
+    (7008, 'SRVLIST', 1, 'CODE', 'SRV01'),
+    (7008, 'SRVLIST', 1, 'NAME', 'Delivery'),
+    (7008, 'SRVLIST', 1, 'MEASURE', 'srv'),
+    (7008, 'SRVLIST', 1, 'QUANTITY', '1'),
+    (7008, 'SRVLIST', 1, 'PRICE', '5000'),
+    (7008, 'SRVLIST', 1, 'SUM', '5000'),
+    (7008, 'SRVLIST', 1, 'DUEDATE', '20240715');
+INSERT INTO APPRSTATUS (fISN, fSCHEME, fSTAGE, fSENDERSUID, fDOCNUM, fDATE, fSUM, fCOMMENT, fDATESENT) VALUES
+    (7008, 'PRSCH', 'PRST1', 8, 'PR-0003', '2024-05-29 00:00:00.000', 95000, 'Toner stock', '2024-05-29 11:05:00.000');
+INSERT INTO APPRSTAGESTATUS (fISN, fSUID, fRESPONSE, fAPPROVERID) VALUES (7008, '5', '0', NULL);

@@ -119,6 +119,27 @@ namespace QuataVik.Enterpise.Service.Tests
             var again = await fixture.PostCommentAsync("api/ApprDocs?isn=7002&ts=AAAAAAAAAAA=", "OK");
             Assert.Equal(HttpStatusCode.Forbidden, again.StatusCode);
             Assert.Contains("User 5 is not among the chosen users of the document 7002", await again.Content.ReadAsStringAsync());
+
+            // the last stage completes the internal request
+            var list = await fixture.GetJsonAsync("api/ApprDocs?Isn=7002", Lilit);
+            string ts = Uri.EscapeDataString(list[0].GetProperty("ts").GetString());
+            Assert.Equal(HttpStatusCode.OK, (await fixture.PostCommentAsync($"api/ApprDocs?isn=7002&ts={ts}", "Final", Lilit)).StatusCode);
+            Assert.Equal(2L, Convert.ToInt64(await ScalarAsync("db:database", "SELECT fSTATE FROM DOCS WHERE fISN = 7002")));
+            Assert.Equal("21", ((string)await ScalarAsync("db:database", "SELECT fSPEC FROM FOLDERS WHERE fFOLDERID = 'IODemReq' AND fKEY = 'IR-0001'")).Substring(41, 2));
+            Assert.Equal("101", ((string)await ScalarAsync("db:database", "SELECT fSPEC FROM FOLDERS WHERE fFOLDERID = 'ReserveBase' AND fKEY = 'IR-0001'")).Substring(44, 3));
+        }
+
+        [Fact]
+        public async Task ApprovingAPurchaseRequestOrdersItsMaterialsAndServices()
+        {
+            Assert.Equal(HttpStatusCode.OK, (await fixture.PostCommentAsync($"api/ApprDocs?isn=7008&ts={await TsAsync(7008)}", "Go")).StatusCode);
+
+            var material = (await fixture.QueryAsync("db:database", "SELECT i.fMTISN, i.fPRICE, r.fTYPE, r.fOP, r.fQUANTITY FROM ORDERROWID i JOIN ORDERROWS r ON r.fROWID = i.fROWID WHERE i.fORDERISN = 7008")).Single();
+            Assert.Equal((9102, 18000m, "PR", "PRA", 5m), ((int)material[0], (decimal)material[1], (string)material[2], (string)material[3], (decimal)material[4]));
+            var service = (await fixture.QueryAsync("db:database", "SELECT i.fCODE, h.fSUM FROM ORDERHIID i JOIN ORDERHI h ON h.fROWID = i.fROWID WHERE i.fORDERISN = 7008")).Single();
+            Assert.Equal(("SRV01", 5000m), ((string)service[0], (decimal)service[1]));
+            Assert.Equal("2001", ((string)await ScalarAsync("db:database", "SELECT fSPEC FROM FOLDERS WHERE fFOLDERID = 'PurchReq' AND fKEY = 'PR-0003'")).Substring(29, 4));
+            Assert.Contains("APPRSTATUS:2", (string)await ScalarAsync("db:database", "SELECT fBODY FROM DOCS WHERE fISN = 7008"));
         }
 
         [Fact]
