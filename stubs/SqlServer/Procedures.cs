@@ -20,7 +20,11 @@ namespace SqlServerStub
             ["sp_send_dbmail"] = SendDbMail,
             ["aspe_LoadMaterialDesc"] = LoadMaterialDesc,
             ["aspe_StoreOrderOp"] = StoreOrderOp,
-            ["aspe_StoreOrderHIOp"] = StoreOrderHIOp
+            ["aspe_StoreOrderHIOp"] = StoreOrderHIOp,
+            ["asp_GetISN"] = GetIsn,
+            ["aspe_StoreContrHIFact"] = StoreContractFact,
+            ["aspe_UpdateContrRest"] = UpdateContractRest,
+            ["aspe_ContractLimit"] = ContractLimit
         };
 
         private static object Arg(Dictionary<string, Parameter> args, string name)
@@ -263,6 +267,67 @@ namespace SqlServerStub
                  ("@suid", Arg(args, "SUID") ?? 0L), ("@cor", Arg(args, "CorRowId") ?? -1L), ("@spec", Arg(args, "Spec") ?? ""));
             Set(args, "RowId", rowId);
             Set(args, "ErrorCode", 0L);
+        }
+
+        /// <summary>
+        /// The ISN of a folder element, NULL when there is none.
+        /// </summary>
+        private static void GetIsn(Session session, Dictionary<string, Parameter> args, TokenWriter answer)
+        {
+            var row = Rows(session, "SELECT fISN FROM FOLDERS WHERE fFOLDERID = @folder COLLATE TSQL AND fKEY = @key COLLATE TSQL",
+                           ("@folder", Arg(args, "FOLDERID") ?? ""), ("@key", Arg(args, "KEY") ?? "")).FirstOrDefault();
+            Set(args, "ISN", row?[0]);
+        }
+
+        /// <summary>
+        /// A fact of a contract: a work (W) or payment (P) on the contract, in its currency and in drams.
+        /// </summary>
+        private static void StoreContractFact(Session session, Dictionary<string, Parameter> args, TokenWriter answer)
+        {
+            Rows(session, @"INSERT INTO CONTRHI (fTYPE, fDATE, fOBJECT, fCONTRTYPE, fWORKTYPE, fWORKCODE, fWORKNAME, fBASE, fDBCR, fOP, fQUANTITY, fQNTUNIT,
+                                                 fSUM, fCONTRCUR, fCONTRSUM, fWORKPRICE, fDOCNUM, fCOMMENT, fSUID)
+                            VALUES (@type, @date, @object, @contrtype, @worktype, @workcode, @workname, @base, @dbcr, @op, @quantity, @unit,
+                                    @sum, @cur, @contrsum, @price, @docnum, @comment, @suid)",
+                 ("@type", Arg(args, "TYPE")), ("@date", Arg(args, "DATE")), ("@object", Arg(args, "OBJECT")), ("@contrtype", Arg(args, "CONTRTYPE")),
+                 ("@worktype", Arg(args, "WORKTYPE")), ("@workcode", Arg(args, "WORKCODE") ?? ""), ("@workname", Arg(args, "WORKNAME") ?? ""),
+                 ("@base", Arg(args, "BASE")), ("@dbcr", Arg(args, "DBCR")), ("@op", Arg(args, "OP")), ("@quantity", Arg(args, "QUANTITY") ?? 0m),
+                 ("@unit", Arg(args, "QNTUNIT") ?? ""), ("@sum", Arg(args, "SUM") ?? 0m), ("@cur", Arg(args, "CONTRCUR") ?? ""),
+                 ("@contrsum", Arg(args, "CONTRSUM") ?? 0m), ("@price", Arg(args, "WORKPRICE") ?? 0m), ("@docnum", Arg(args, "DOCNUM") ?? ""),
+                 ("@comment", Arg(args, "COMMENT") ?? ""), ("@suid", Arg(args, "SUID") ?? 0L));
+        }
+
+        /// <summary>
+        /// Moves a contract's remainder of a work or payment: debit adds, credit takes.
+        /// </summary>
+        private static void UpdateContractRest(Session session, Dictionary<string, Parameter> args, TokenWriter answer)
+        {
+            int sign = Values.ToText(Arg(args, "DBCR")) == "C" ? -1 : 1;
+            var key = new (string, object)[]
+            {
+                ("@type", Arg(args, "TYPE")), ("@object", Arg(args, "OBJECT")), ("@worktype", Arg(args, "WORKTYPE")),
+                ("@workcode", Arg(args, "WORKCODE") ?? ""), ("@cur", Arg(args, "CONTRCUR") ?? "")
+            };
+            Rows(session, "INSERT OR IGNORE INTO CONTRREST (fTYPE, fOBJECT, fWORKTYPE, fWORKCODE, fCONTRCUR) VALUES (@type, @object, @worktype, @workcode, @cur)", key);
+            Rows(session, @"UPDATE CONTRREST SET fREM = fREM + @rem, fCONTRREM = fCONTRREM + @contrrem, fQUANTITY = fQUANTITY + @quantity
+                            WHERE fTYPE = @type AND fOBJECT = @object AND fWORKTYPE = @worktype AND fWORKCODE = @workcode AND fCONTRCUR = @cur",
+                 key.Concat(new (string, object)[]
+                 {
+                     ("@rem", sign * Values.ToDecimal(Arg(args, "REM") ?? 0m)), ("@contrrem", sign * Values.ToDecimal(Arg(args, "CONTRREM") ?? 0m)),
+                     ("@quantity", sign * Values.ToDecimal(Arg(args, "QUANTITY") ?? 0m))
+                 }).ToArray());
+        }
+
+        /// <summary>
+        /// A contract's debt (works less payments, in the contract's currency) and its limit; LIMIT -1 when the
+        /// contract has no limit stored.
+        /// </summary>
+        private static void ContractLimit(Session session, Dictionary<string, Parameter> args, TokenWriter answer)
+        {
+            var limit = Rows(session, "SELECT fDEBTLIMIT FROM CONTRACTS WHERE fOBJECT = @object", ("@object", Arg(args, "OBJECT"))).FirstOrDefault();
+            var debt = Rows(session, "SELECT ifnull(sum(CASE fTYPE WHEN 'W' THEN fCONTRREM ELSE -fCONTRREM END), 0) FROM CONTRREST WHERE fOBJECT = @object",
+                            ("@object", Arg(args, "OBJECT")))[0][0];
+            Set(args, "LIMIT", limit == null ? -1m : Values.ToDecimal(limit[0]));
+            Set(args, "CONTRLIMIT", Values.ToDecimal(debt));
         }
 
         /// <summary>

@@ -72,5 +72,26 @@ namespace QuataVik.Enterpise.Service.Tests
             Assert.Equal('3', ((string)rejected[0][1])[233]);
             Assert.Empty(await fixture.QueryAsync("db:database", "SELECT fISN FROM APPRSTATUS WHERE fISN IN (7004, 7007)"));
         }
+
+        [Fact]
+        public async Task PurchaseOrderApprovalStoresItsOrdersAndContractFacts()
+        {
+            Assert.Equal(HttpStatusCode.OK, (await fixture.PostCommentAsync("api/Docs/SOOrder/Approve?isn=7005", "Order it")).StatusCode);
+            var operations = (await fixture.QueryAsync("db:database", "SELECT r.fTYPE, r.fQUANTITY FROM ORDERROWS r JOIN ORDERROWID i ON i.fROWID = r.fROWID WHERE i.fORDERISN = 7005 ORDER BY r.fTYPE"))
+                             .Select(r => ((string)r[0], (decimal)r[1]));
+            Assert.Equal(new[] { ("BS", 10m), ("SS", 10m) }, operations);
+            var fact = (await fixture.QueryAsync("db:database", "SELECT fOBJECT, fWORKCODE, fCONTRSUM FROM CONTRHI WHERE fBASE = 7005")).Single();
+            Assert.Equal((7003, "MT001", 30000m), ((int)fact[0], (string)fact[1], (decimal)fact[2]));
+            Assert.Equal(30000m, (decimal)(await fixture.QueryAsync("db:database", "SELECT fCONTRREM FROM CONTRREST WHERE fOBJECT = 7003")).Single()[0]);
+            var order = (await fixture.QueryAsync("db:database", "SELECT d.fSTATE, f.fSPEC FROM DOCS d JOIN FOLDERS f ON f.fISN = d.fISN AND f.fFOLDERID = 'SOOrder' WHERE d.fISN = 7005")).Single();
+            Assert.Equal(2L, System.Convert.ToInt64(order[0]));
+            Assert.Equal("201", ((string)order[1]).Substring(23, 3));
+
+            Assert.Equal(HttpStatusCode.OK, (await fixture.PostCommentAsync("api/Docs/SOOrder/Reject?isn=7009", "No")).StatusCode);
+            var rejected = (await fixture.QueryAsync("db:database", "SELECT d.fSTATE, f.fSPEC FROM DOCS d JOIN FOLDERS f ON f.fISN = d.fISN AND f.fFOLDERID = 'SOOrder' WHERE d.fISN = 7009")).Single();
+            Assert.Equal(1L, System.Convert.ToInt64(rejected[0]));
+            Assert.Equal('3', ((string)rejected[1])[23]);
+            Assert.Empty(await fixture.QueryAsync("db:database", "SELECT fROWID FROM ORDERROWID WHERE fORDERISN = 7009"));
+        }
     }
 }
