@@ -42,10 +42,12 @@ INSERT INTO FOLDERS (fFOLDERID, fNAME, fKEY, fISN, fCOM, fECOM, fSPEC) VALUES
     ('WgCodRs', 'WgCodRs', '901', 0, 'Income tax', 'Income tax', '                                 0      '),
     ('WgCodRs', 'WgCodRs', '951', 0, 'Payable', 'Payable', '                                 0      '),
     ('WgCodRs', 'WgCodRs', '971', 0, 'Paid to card', 'Paid to card', '                                 0      '),
-    ('VacationApplication', 'VacAppl', '5001', 5001, 'Summer', '', ''),
-    ('VacationApplication', 'VacAppl', '5002', 5002, 'Family trip', '', ''),
-    ('VacationApplication', 'VacAppl', '5003', 5003, 'Rest', '', ''),
-    ('VacationApplication', 'VacAppl', '5004', 5004, 'Autumn', '', ''),
+    ('VacationApplication', 'VacAppl', '5001', 5001, 'Summer', '', '00034       20240610202406140        -111'),
+    ('VacationApplication', 'VacAppl', '5002', 5002, 'Family trip', '', '00034       20240715202407191        -111'),
+    ('VacationApplication', 'VacAppl', '5003', 5003, 'Rest', '', '00034       20240819202408231        -111'),
+    ('VacationApplication', 'VacAppl', '5004', 5004, 'Autumn', '', '00034       20241007202410111        -111'),
+    ('VacationApplication', 'VacAppl', '5005', 5005, 'Hiking', '', '00034       20241104202411081        -111'),
+    ('VacationApplication', 'VacAppl', '5006', 5006, 'Winter', '', '00034       20241209202412131        -111'),
     ('AppSch', 'AppSch', 'VACSCH', 6101, '²ñÓ³Ïáõñ¹Ç Ñ³ëï³ïáõÙ', 'Vacation approval', ''),
     ('AppStage', 'AppStage', 'VACST1', 6102, 'Ô»Ï³í³ñ', 'Head', '');
 
@@ -77,6 +79,12 @@ INSERT INTO DOCS (fISN, fNAME, fSTATE, fBODY, fCREATIONDATE, fCREATORSUID) VALUE
     (5004, 'VacAppl', 1, char(13, 10) || 'EMPLNUMBER:00034 ' || char(13, 10) || 'STARTDATE:20241007 ' || char(13, 10) || 'ENDDATE:20241011 ' || char(13, 10) ||
      'UNPAIDLEAVE:1 ' || char(13, 10) || 'COMMENT:Autumn ' || char(13, 10) || 'APPRSTATUS:1 ' || char(13, 10) || 'CHECKEDSTATUS:1 ' || char(13, 10) ||
      'LEAVEISN:-1 ' || char(13, 10), '2024-05-21 09:30:00.000', 9),
+    (5005, 'VacAppl', 1, char(13, 10) || 'EMPLNUMBER:00034 ' || char(13, 10) || 'STARTDATE:20241104 ' || char(13, 10) || 'ENDDATE:20241108 ' || char(13, 10) ||
+     'UNPAIDLEAVE:1 ' || char(13, 10) || 'COMMENT:Hiking ' || char(13, 10) || 'APPRSTATUS:1 ' || char(13, 10) || 'CHECKEDSTATUS:1 ' || char(13, 10) ||
+     'LEAVEISN:-1 ' || char(13, 10), '2024-05-21 09:30:00.000', 9),
+    (5006, 'VacAppl', 1, char(13, 10) || 'EMPLNUMBER:00034 ' || char(13, 10) || 'STARTDATE:20241209 ' || char(13, 10) || 'ENDDATE:20241213 ' || char(13, 10) ||
+     'UNPAIDLEAVE:1 ' || char(13, 10) || 'COMMENT:Winter ' || char(13, 10) || 'APPRSTATUS:1 ' || char(13, 10) || 'CHECKEDSTATUS:1 ' || char(13, 10) ||
+     'LEAVEISN:-1 ' || char(13, 10), '2024-05-21 09:30:00.000', 9),
     (6101, 'AppSch', 1, 'NTFAPPR:0' || char(13, 10) || 'NTFSA:0' || char(13, 10) || 'NTFCA:0' || char(13, 10) || 'NTFSR:0' || char(13, 10) || 'NTFCR:0' || char(13, 10), '2020-01-01 00:00:00.000', 1);
 
 -- vacation application 5001 of employee 00034, sent by user 9, waits for user 7 at the only stage of scheme VACSCH
@@ -86,8 +94,10 @@ INSERT INTO APPRSTATUS (fISN, fSCHEME, fSTAGE, fSENDERSUID, fDOCNUM, fDATE, fSUM
     (5001, 'VACSCH', 'VACST1', 9, '', '2024-06-10 00:00:00.000', 0, 'Summer', '2024-05-20 09:35:00.000'),
     (5002, 'VACSCH', 'VACST1', 9, '', '2024-07-15 00:00:00.000', 0, 'Family trip', '2024-05-21 09:35:00.000'),
     (5003, 'VACSCH', 'VACST1', 9, '', '2024-08-19 00:00:00.000', 0, 'Rest', '2024-05-21 09:36:00.000'),
-    (5004, 'VACSCH', 'VACST1', 9, '', '2024-10-07 00:00:00.000', 0, 'Autumn', '2024-05-21 09:37:00.000');
-INSERT INTO APPRSTAGESTATUS (fISN, fSUID, fRESPONSE, fAPPROVERID) VALUES (5001, '7', '0', NULL), (5002, '7', '0', NULL), (5003, '7', '0', NULL), (5004, '7', '0', NULL);
+    (5004, 'VACSCH', 'VACST1', 9, '', '2024-10-07 00:00:00.000', 0, 'Autumn', '2024-05-21 09:37:00.000'),
+    (5005, 'VACSCH', 'VACST1', 9, '', '2024-11-04 00:00:00.000', 0, 'Hiking', '2024-05-21 09:38:00.000'),
+    (5006, 'VACSCH', 'VACST1', 9, '', '2024-12-09 00:00:00.000', 0, 'Winter', '2024-05-21 09:39:00.000');
+INSERT INTO APPRSTAGESTATUS (fISN, fSUID, fRESPONSE, fAPPROVERID) VALUES (5001, '7', '0', NULL), (5002, '7', '0', NULL), (5003, '7', '0', NULL), (5004, '7', '0', NULL), (5005, '7', '0', NULL), (5006, '7', '0', NULL);
 INSERT INTO APPRSTAGEUSERS (fSTAGECODE, fSUBSTAGEISN, fSUID, fRAPPRCOUNT) VALUES ('VACST1', 6102, '7', 1);
 INSERT INTO APPRLOG (fISN, fSUID, fACTION, fCOMMENT, fCOMPNAME, fDATE) VALUES (5001, 9, '01', 'Summer', 'MOBILE', '2024-05-20 09:35:00.000');
 INSERT INTO APPRPARAMS (fPARID, fDOCTYPE, fSUID, fVALUE) VALUES ('HASAPPROVALPHASE', 'VacAppl', -1, 1), ('HASCHECKPHASE', 'VacAppl', -1, 0);

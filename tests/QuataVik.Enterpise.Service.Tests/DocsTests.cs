@@ -93,5 +93,21 @@ namespace QuataVik.Enterpise.Service.Tests
             Assert.Equal('3', ((string)rejected[1])[23]);
             Assert.Empty(await fixture.QueryAsync("db:database", "SELECT fROWID FROM ORDERROWID WHERE fORDERISN = 7009"));
         }
+
+        [Fact]
+        public async Task VacationApplicationIsApprovedAndRejectedThroughTheDocument()
+        {
+            Assert.Equal(HttpStatusCode.OK, (await fixture.PostCommentAsync("api/Docs/VacAppl/Approve?isn=5005", "Enjoy")).StatusCode);
+            var approved = (await fixture.QueryAsync("db:wages", "SELECT d.fSTATE, d.fBODY, f.fSPEC FROM DOCS d JOIN FOLDERS f ON f.fISN = d.fISN AND f.fFOLDERID = 'VacationApplication' WHERE d.fISN = 5005")).Single();
+            Assert.Equal(2L, System.Convert.ToInt64(approved[0]));
+            Assert.Contains("APPRSTATUS:2", (string)approved[1]);
+            Assert.Equal('2', ((string)approved[2])[40]);
+
+            Assert.Equal(HttpStatusCode.OK, (await fixture.PostCommentAsync("api/Docs/VacAppl/Reject?isn=5006", "Year end")).StatusCode);
+            var rejected = (await fixture.QueryAsync("db:wages", "SELECT d.fSTATE, f.fSPEC FROM DOCS d JOIN FOLDERS f ON f.fISN = d.fISN AND f.fFOLDERID = 'VacationApplication' WHERE d.fISN = 5006")).Single();
+            Assert.Equal(1L, System.Convert.ToInt64(rejected[0]));
+            Assert.Equal('3', ((string)rejected[1])[40]);
+            Assert.Empty(await fixture.QueryAsync("db:wages", "SELECT fISN FROM APPRSTATUS WHERE fISN IN (5005, 5006)"));
+        }
     }
 }

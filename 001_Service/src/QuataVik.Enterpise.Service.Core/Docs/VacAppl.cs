@@ -66,12 +66,28 @@ namespace QuataVik.Enterpise.Service.Core.Docs
 
         protected override async Task UpdateDocBody()
         {
-            await base.UpdateDocBody();
+            using var cmd = dbService.Connection.CreateCommand();
+            cmd.CommandText = @"
+                    update DOCS
+                    set fBODY = dbo.asf_UpdateRekvValue(fBODY, 'APPRSTATUS', @ApprStatus)
+                    where fISN = @ISN";
+            cmd.Parameters.AddWithValue("@ISN", ISN);
+            cmd.Parameters.AddWithValue("@ApprStatus", Fields["APPRSTATUS"].value.ToString());
+            await cmd.ExecuteNonQueryAsync();
         }
 
+        // Հաստատման կարգավիճակը թղթապանակի 41-րդ դիրքում է (VacationApplication.ConstructFolderSpec)
         protected override async Task UpdateFolder()
         {
-            await base.UpdateFolder();
+            using var cmd = dbService.Connection.CreateCommand();
+            cmd.CommandText = @"
+                    update FOLDERS
+                      set fSPEC = stuff(fSPEC, 41, 1, @ApprStatus)
+                    where fFOLDERID = 'VacationApplication'
+                    and fISN = @ISN";
+            cmd.Parameters.AddWithValue("@ISN", ISN);
+            cmd.Parameters.AddWithValue("@ApprStatus", Fields["APPRSTATUS"].value.ToString());
+            await cmd.ExecuteNonQueryAsync();
         }
 
         protected override async Task Action(short approverSUID)
