@@ -108,12 +108,38 @@ namespace SqlServerStub
                         }
                     }
                     return query;
+                case UpdateStatement update when update.UpdateSpecification.FromClause?.TableReferences.Count == 1
+                                                 && update.UpdateSpecification.FromClause.TableReferences[0] is QueryDerivedTable derived:
+                    return new Statement { Kind = StatementKind.NonQuery, Sql = UpdateThroughDerivedTable(update.UpdateSpecification, derived, tokens) };
                 case InsertStatement _:
                 case UpdateStatement _:
                 case DeleteStatement _:
                     return new Statement { Kind = StatementKind.NonQuery, Sql = Rewrite(tokens, statement.FirstTokenIndex, statement.LastTokenIndex) };
             }
             throw new SqlError(40000, $"The stand-in does not run {statement.GetType().Name}.");
+        }
+
+        /// <summary>
+        /// UPDATE d SET d.col = v FROM (SELECT ... FROM table t ...) d WHERE c updates the rows of the derived
+        /// table's first table: UPDATE table SET col = v WHERE rowid IN (SELECT rowid of the rows of d where c).
+        /// </summary>
+        private static string UpdateThroughDerivedTable(UpdateSpecification update, QueryDerivedTable derived, IList<TSqlParserToken> tokens)
+        {
+            var query = (QuerySpecification)derived.QueryExpression;
+            TableReference first = query.FromClause.TableReferences[0];
+            while (first is QualifiedJoin join)
+            {
+                first = join.FirstTableReference;
+            }
+            var table = (NamedTableReference)first;
+            string tableName = table.SchemaObject.BaseIdentifier.Value;
+            string tableAlias = table.Alias?.Value ?? tableName;
+            var rowid = new Dictionary<int, string> { [query.FromClause.FirstTokenIndex] = $", {tableAlias}.rowid AS stub_rowid FROM" };
+            string select = Rewrite(tokens, query.FirstTokenIndex, query.LastTokenIndex, rowid);
+            var sets = update.SetClauses.OfType<AssignmentSetClause>().Select(set =>
+                set.Column.MultiPartIdentifier.Identifiers.Last().Value + " = " + Rewrite(tokens, set.NewValue.FirstTokenIndex, set.NewValue.LastTokenIndex));
+            string where = update.WhereClause == null ? "" : Rewrite(tokens, update.WhereClause.FirstTokenIndex, update.WhereClause.LastTokenIndex);
+            return $"UPDATE {tableName} SET {string.Join(", ", sets)} WHERE rowid IN (SELECT stub_rowid FROM ({select}) {derived.Alias.Value} {where})";
         }
 
         /// <summary>

@@ -226,3 +226,17 @@ INSERT INTO DOCSG (fISN, fGRID, fROW, fCOL, fVALUE) VALUES
 INSERT INTO APPRSTATUS (fISN, fSCHEME, fSTAGE, fSENDERSUID, fDOCNUM, fDATE, fSUM, fCOMMENT, fDATESENT) VALUES
     (7008, 'PRSCH', 'PRST1', 8, 'PR-0003', '2024-05-29 00:00:00.000', 95000, 'Toner stock', '2024-05-29 11:05:00.000');
 INSERT INTO APPRSTAGESTATUS (fISN, fSUID, fRESPONSE, fAPPROVERID) VALUES (7008, '5', '0', NULL);
+
+-- contract 7010 at a stage that needs the approval of both user 5 and user 6
+INSERT INTO DOCS (fISN, fNAME, fSTATE, fNEXTTRANS, fBODY, fCREATIONDATE, fCREATORSUID) VALUES
+    (7010, 'CnCont', 1, 1, 'CODE:C-0002' || char(13, 10) || 'STATE:1' || char(13, 10) || 'NAME:Security services' || char(13, 10) || 'INTCODE:SC-24' || char(13, 10) || 'ENAME:Security services' || char(13, 10) || 'PARTNER:P0007' || char(13, 10) || 'VATTYPE:1' || char(13, 10) || 'STARTDATE:20240701' || char(13, 10) || 'ENDDATE:20250630' || char(13, 10) || 'TYPECNTR:B' || char(13, 10) || 'GROUP:01' || char(13, 10) || 'CUR:AMD' || char(13, 10) || 'PROJECT:' || char(13, 10) || 'OTHERGROUP:' || char(13, 10) || 'AGREESUM:2400000' || char(13, 10) || 'DEBTLIMIT:600000' || char(13, 10) || 'PERIODLIM:30' || char(13, 10) || 'RESP:00012' || char(13, 10) || 'SIGNEDDEP:01' || char(13, 10) || 'LOCATION:Yerevan' || char(13, 10) || 'REMINDER:5' || char(13, 10) || 'CLOSED:0' || char(13, 10) || 'FILIAL:000' || char(13, 10) || 'DIVISION:01' || char(13, 10) || 'VALDATE:' || char(13, 10) || 'DATECLOSED:' || char(13, 10) || 'PSETTLACC:1930012345670100' || char(13, 10) || 'OURSETTLACC:1570098765430100' || char(13, 10) || 'EXPACCRL:0' || char(13, 10) || 'APPRSTATUS:1' || char(13, 10) || '', '2024-06-03 13:00:00.000', 8),
+    (7106, 'AppSch', 1, 1, 'NTFAPPR:0' || char(13, 10) || 'NTFSA:0' || char(13, 10) || 'NTFCA:0' || char(13, 10) || 'NTFADDA:' || char(13, 10) || 'NTFSR:0' || char(13, 10) || 'NTFCR:0' || char(13, 10) || 'NTFADDR:' || char(13, 10) || '', '2020-01-01 00:00:00.000', 1);
+INSERT INTO FOLDERS (fFOLDERID, fNAME, fKEY, fISN, fCOM, fECOM, fSPEC) VALUES ('CnCont', 'CnCont', 'C-0002', 7010, 'Security services', '', ''),
+    ('AppSch', 'AppSch', 'CN2SCH', 7106, 'Êáßáñ å³ÛÙ³Ý³·ñ»ñ', 'Large contracts', ''),
+    ('AppStage', 'AppStage', 'CN2ST1', 0, 'îÝûñÇÝáõÃÛáõÝ', 'Management', '');
+INSERT INTO DOCSG (fISN, fGRID, fROW, fCOL, fVALUE) VALUES (7106, 'APPRSTAGES', 1, 'NUMBER', '1'), (7106, 'APPRSTAGES', 1, 'CODE', 'CN2ST1'),
+    (7106, 'DOCTYPES', 1, 'CODE', 'CnCont');
+INSERT INTO APPRSTAGEUSERS (fSTAGECODE, fSUBSTAGEISN, fSUID, fRAPPRCOUNT) VALUES ('CN2ST1', 7207, '5', 2), ('CN2ST1', 7207, '6', 2);
+INSERT INTO APPRSTATUS (fISN, fSCHEME, fSTAGE, fSENDERSUID, fDOCNUM, fDATE, fSUM, fCOMMENT, fDATESENT) VALUES
+    (7010, 'CN2SCH', 'CN2ST1', 8, 'C-0002', '2024-07-01 00:00:00.000', 2400000, 'Security services', '2024-06-03 13:05:00.000');
+INSERT INTO APPRSTAGESTATUS (fISN, fSUID, fRESPONSE, fAPPROVERID) VALUES (7010, '5', '0', NULL), (7010, '6', '0', NULL);

@@ -130,6 +130,23 @@ namespace QuataVik.Enterpise.Service.Tests
         }
 
         [Fact]
+        public async Task AStageThatNeedsTwoApprovalsWaitsForTheSecond()
+        {
+            Assert.Equal(HttpStatusCode.OK, (await fixture.PostCommentAsync($"api/ApprDocs?isn=7010&ts={await TsAsync(7010)}", "Yes")).StatusCode);
+            var responses = (await fixture.QueryAsync("db:database", "SELECT fSUID, fRESPONSE FROM APPRSTAGESTATUS WHERE fISN = 7010 ORDER BY fSUID"))
+                            .Select(r => (((string)r[0]).Trim(), (string)r[1]));
+            Assert.Equal(new[] { ("5", "1"), ("6", "0") }, responses);
+            Assert.Equal(1L, Convert.ToInt64(await ScalarAsync("db:database", "SELECT fSTATE FROM DOCS WHERE fISN = 7010")));
+            Assert.Equal(HttpStatusCode.Forbidden, (await fixture.PostCommentAsync("api/ApprDocs?isn=7010&ts=AAAAAAAAAAA=", "Again")).StatusCode);
+
+            var list = await fixture.GetJsonAsync("api/ApprDocs?Isn=7010", Lilit);
+            string ts = Uri.EscapeDataString(list[0].GetProperty("ts").GetString());
+            Assert.Equal(HttpStatusCode.OK, (await fixture.PostCommentAsync($"api/ApprDocs?isn=7010&ts={ts}", "Yes", Lilit)).StatusCode);
+            Assert.Equal(2L, Convert.ToInt64(await ScalarAsync("db:database", "SELECT fSTATE FROM DOCS WHERE fISN = 7010")));
+            Assert.Empty(await fixture.QueryAsync("db:database", "SELECT fISN FROM APPRSTAGESTATUS WHERE fISN = 7010"));
+        }
+
+        [Fact]
         public async Task ApprovingAPurchaseRequestOrdersItsMaterialsAndServices()
         {
             Assert.Equal(HttpStatusCode.OK, (await fixture.PostCommentAsync($"api/ApprDocs?isn=7008&ts={await TsAsync(7008)}", "Go")).StatusCode);
