@@ -55,6 +55,11 @@ namespace QuataVik.Enterpise.Service.Tests
 
             var anonymous = await fixture.Client.GetAsync("api/Currency");
             Assert.Equal(HttpStatusCode.Unauthorized, anonymous.StatusCode);
+            var forged = fixture.Request(HttpMethod.Get, "api/Currency");
+            string token = forged.Headers.Authorization.Parameter;
+            forged.Headers.Remove("Authorization");
+            forged.Headers.Add("Authorization", "Bearer " + token.Substring(0, token.Length - 2) + "xx");
+            Assert.Equal(HttpStatusCode.Unauthorized, (await fixture.Client.SendAsync(forged)).StatusCode);
         }
 
         private DBService NewDBService()

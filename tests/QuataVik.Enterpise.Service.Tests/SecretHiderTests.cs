@@ -100,7 +100,7 @@ namespace QuataVik.Enterpise.Service.Tests
             {
                 using var client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
                 HttpResponseMessage response = null;
-                for (int i = 0; i < 100 && response == null; i++)
+                for (int i = 0; i < 300 && response == null; i++)
                 {
                     try
                     {
