@@ -129,23 +129,7 @@ namespace SqlServerStub
 
         public static double ToDouble(object v)
         {
-            switch (v)
-            {
-                case long l: return l;
-                case double d: return d;
-                case decimal m: return (double)m;
-                case bool b: return b ? 1 : 0;
-            }
-            string s = Convert.ToString(v, CultureInfo.InvariantCulture).Trim();
-            if (s.Length == 0)
-            {
-                return 0;
-            }
-            if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double r))
-            {
-                return r;
-            }
-            throw new SqlError(8114, $"Error converting data type varchar '{s}' to numeric.");
+            return v is double d ? d : (double)ToDecimal(v);
         }
 
         public static decimal ToDecimal(object v)

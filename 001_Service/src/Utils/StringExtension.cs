@@ -13,6 +13,11 @@ namespace QuataVik.Enterpise.Service.Utils
         // Unicode of the ArmSCII-8 bytes 0xA2..0xFE
         private static readonly char[] ArmSCII8 = BuildArmSCII8();
 
+        static StringExtension()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         private static char[] BuildArmSCII8()
         {
             var table = new char[0xFF - 0xA2];
@@ -66,7 +71,6 @@ namespace QuataVik.Enterpise.Service.Utils
             {
                 return null;
             }
-            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             return Encoding.GetEncoding(1251).GetString(Encoding.Latin1.GetBytes(text));
         }
 
