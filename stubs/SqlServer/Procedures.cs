@@ -19,6 +19,7 @@ namespace SqlServerStub
             ["asp_WriteToLog"] = WriteToLog,
             ["sp_send_dbmail"] = SendDbMail,
             ["aspe_LoadMaterialDesc"] = LoadMaterialDesc,
+            ["aspe_LoadMTUnitDesc"] = LoadMaterialUnitDesc,
             ["aspe_StoreOrderOp"] = StoreOrderOp,
             ["aspe_StoreOrderHIOp"] = StoreOrderHIOp,
             ["asp_GetISN"] = GetIsn,
@@ -173,6 +174,37 @@ namespace SqlServerStub
             Set(args, "SalePrice", Values.ToDecimal(row[9]));
             Set(args, "SalePriceAMD", Values.ToDecimal(row[9]));
             Set(args, "Requestable", true);
+        }
+
+        /// <summary>
+        /// A unit of a material by its ISN (Mode 1) or by the material's ISN and the unit's code (Mode 2), with its
+        /// coefficient to the base unit and prices; MtISN (Mode 1) or ISN (Mode 2) -1 when there is none.
+        /// </summary>
+        private static void LoadMaterialUnitDesc(Session session, Dictionary<string, Parameter> args, TokenWriter answer)
+        {
+            bool byIsn = Values.ToLong(Arg(args, "Mode")) == 1;
+            var row = Rows(session, @"SELECT fISN, fMTISN, fQNTUNITCODE, fCOEFFICIENT, fCUR, fPRICE, fPRICEAMD, fISBASE, fCLOSED FROM MTUNITS
+                                      WHERE (@byIsn = 1 AND fISN = @isn) OR (@byIsn = 0 AND fMTISN = @mt AND fQNTUNITCODE = @unit COLLATE TSQL)",
+                           ("@byIsn", byIsn ? 1 : 0), ("@isn", Arg(args, "ISN") ?? -1L), ("@mt", Arg(args, "MtISN") ?? -1L),
+                           ("@unit", Arg(args, "QntUnitCode") ?? "")).FirstOrDefault();
+            if (row == null)
+            {
+                Set(args, byIsn ? "MtISN" : "ISN", -1L);
+                foreach (var output in args.Values.Where(p => p.Output && p.Value == null))
+                {
+                    output.Value = output.Type == SqlType.Text ? "" : output.Type == SqlType.Bit ? (object)false : output.Type.Tds == SqlType.DecimalN ? 0m : (object)0L;
+                }
+                return;
+            }
+            Set(args, "ISN", row[0]);
+            Set(args, "MtISN", row[1]);
+            Set(args, "QntUnitCode", row[2]);
+            Set(args, "Coefficient", Values.ToDecimal(row[3]));
+            Set(args, "SaleCurCode", row[4]);
+            Set(args, "SalePrice", Values.ToDecimal(row[5]));
+            Set(args, "SalePriceAMD", Values.ToDecimal(row[6]));
+            Set(args, "IsBase", Values.ToBool(row[7]));
+            Set(args, "Closed", Values.ToBool(row[8]));
         }
 
         /// <summary>

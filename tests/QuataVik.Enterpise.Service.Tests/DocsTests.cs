@@ -77,9 +77,10 @@ namespace QuataVik.Enterpise.Service.Tests
         public async Task PurchaseOrderApprovalStoresItsOrdersAndContractFacts()
         {
             Assert.Equal(HttpStatusCode.OK, (await fixture.PostCommentAsync("api/Docs/SOOrder/Approve?isn=7005", "Order it")).StatusCode);
-            var operations = (await fixture.QueryAsync("db:database", "SELECT r.fTYPE, r.fQUANTITY FROM ORDERROWS r JOIN ORDERROWID i ON i.fROWID = r.fROWID WHERE i.fORDERISN = 7005 ORDER BY r.fTYPE"))
-                             .Select(r => ((string)r[0], (decimal)r[1]));
-            Assert.Equal(new[] { ("BS", 10m), ("SS", 10m) }, operations);
+            // two packs of five boxes: ten boxes at 2500
+            var operations = (await fixture.QueryAsync("db:database", "SELECT r.fTYPE, r.fQUANTITY, r.fQUANTITYOP, r.fPRICEOP FROM ORDERROWS r JOIN ORDERROWID i ON i.fROWID = r.fROWID WHERE i.fORDERISN = 7005 ORDER BY r.fTYPE"))
+                             .Select(r => ((string)r[0], (decimal)r[1], (decimal)r[2], (decimal)r[3]));
+            Assert.Equal(new[] { ("BS", 10m, 2m, 2500m), ("SS", 10m, 2m, 2500m) }, operations);
             var fact = (await fixture.QueryAsync("db:database", "SELECT fOBJECT, fWORKCODE, fCONTRSUM FROM CONTRHI WHERE fBASE = 7005")).Single();
             Assert.Equal((7003, "MT001", 30000m), ((int)fact[0], (string)fact[1], (decimal)fact[2]));
             Assert.Equal(30000m, (decimal)(await fixture.QueryAsync("db:database", "SELECT fCONTRREM FROM CONTRREST WHERE fOBJECT = 7003")).Single()[0]);
