@@ -273,7 +273,7 @@ namespace SqlServerStub
                     case StatementKind.Begin:
                         if (tranCount++ == 0)
                         {
-                            Execute("BEGIN");
+                            Execute("BEGIN IMMEDIATE");
                         }
                         break;
                     case StatementKind.Commit:

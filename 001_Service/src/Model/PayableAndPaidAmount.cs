@@ -1,5 +1,3 @@
-using System;
-
 namespace QuataVik.Enterpise.Service.Model
 {
     public class PayableAndPaidAmount

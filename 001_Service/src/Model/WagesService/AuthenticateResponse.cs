@@ -1,5 +1,3 @@
-using System;
-
 namespace QuataVik.Enterpise.Service.Model.WagesService
 {
     public class AuthenticateResponse
