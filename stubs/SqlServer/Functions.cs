@@ -12,6 +12,7 @@ namespace SqlServerStub
         public static void Register(SqliteConnection connection)
         {
             connection.CreateCollation("TSQL", Compare);
+            connection.CreateCollation("TSQLINT", CompareAsNumbers);
             connection.CreateFunction("tsql_cast", (object value, string type) => Cast(value, type, null));
             connection.CreateFunction("tsql_convert", (string type, object value) => Cast(value, type, null));
             connection.CreateFunction("tsql_convert", (string type, object value, long style) => Cast(value, type, style));
@@ -47,6 +48,19 @@ namespace SqlServerStub
                 }
             }
             return string.Compare(a.TrimEnd(' '), b.TrimEnd(' '), StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// T-SQL comparison of a text with an integer: int outranks char, so a text that holds a number compares
+        /// as that number ('04' = 4); one that holds none is not equal.
+        /// </summary>
+        public static int CompareAsNumbers(string a, string b)
+        {
+            if (long.TryParse(a, NumberStyles.Integer, CultureInfo.InvariantCulture, out long x) && long.TryParse(b, NumberStyles.Integer, CultureInfo.InvariantCulture, out long y))
+            {
+                return x.CompareTo(y);
+            }
+            return Compare(a, b);
         }
 
         private static string DateKey(string s)

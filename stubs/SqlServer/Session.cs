@@ -364,6 +364,11 @@ namespace SqlServerStub
                     // which then equals the text of a CASE that mixes numeric and text columns, as in T-SQL
                     object value = parameter.Value is long number ? number.ToString(System.Globalization.CultureInfo.InvariantCulture) : Values.ToSqlite(parameter.Value);
                     command.Parameters.AddWithValue(parameter.Name.ToLowerInvariant(), value);
+                    if (parameter.Value is long)
+                    {
+                        // compared with text, the integer wins, as in T-SQL
+                        command.CommandText = command.CommandText.Replace(parameter.Name.ToLowerInvariant() + " COLLATE TSQL ", parameter.Name.ToLowerInvariant() + " COLLATE TSQLINT ");
+                    }
                 }
             }
             return command;

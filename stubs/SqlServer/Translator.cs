@@ -447,6 +447,9 @@ namespace SqlServerStub
             throw new SqlError(102, "Incorrect syntax: unbalanced parentheses.", 15);
         }
 
+        private static bool IsComparison(List<Tok> tokens, int i) =>
+            i >= 0 && (tokens[i].Type == TSqlTokenType.EqualsSign || tokens[i].Type == TSqlTokenType.LessThan || tokens[i].Type == TSqlTokenType.GreaterThan);
+
         private static bool IsStringLiteral(Tok t) => t.Type == TSqlTokenType.AsciiStringLiteral || t.Type == TSqlTokenType.UnicodeStringLiteral;
 
         /// <summary>
@@ -512,6 +515,12 @@ namespace SqlServerStub
                 if (t.Type == TSqlTokenType.Variable)
                 {
                     sb.Append(t.Text.ToLowerInvariant()).Append(" COLLATE TSQL ");
+                    continue;
+                }
+                // an integer compared with text: int outranks char
+                if (t.Type == TSqlTokenType.Integer && (IsComparison(tokens, Prev(tokens, i)) || IsComparison(tokens, n1)))
+                {
+                    sb.Append(t.Text).Append(" COLLATE TSQLINT ");
                     continue;
                 }
                 sb.Append(t.Text);

@@ -244,3 +244,11 @@ INSERT INTO APPRSTAGEUSERS (fSTAGECODE, fSUBSTAGEISN, fSUID, fRAPPRCOUNT) VALUES
 INSERT INTO APPRSTATUS (fISN, fSCHEME, fSTAGE, fSENDERSUID, fDOCNUM, fDATE, fSUM, fCOMMENT, fDATESENT) VALUES
     (7010, 'CN2SCH', 'CN2ST1', 8, 'C-0002', '2024-07-01 00:00:00.000', 2400000, 'Security services', '2024-06-03 13:05:00.000');
 INSERT INTO APPRSTAGESTATUS (fISN, fSUID, fRESPONSE, fAPPROVERID) VALUES (7010, '5', '0', NULL), (7010, '6', '0', NULL);
+
+-- contract 7011, waiting for user 5, who rejects it in the approval history test
+INSERT INTO DOCS (fISN, fNAME, fSTATE, fNEXTTRANS, fBODY, fCREATIONDATE, fCREATORSUID) VALUES (7011, 'CnCont', 1, 1, 'CODE:C-0003' || char(13, 10) || 'STATE:1' || char(13, 10) || 'NAME:Catering services' || char(13, 10) || 'INTCODE:CT-24' || char(13, 10) || 'ENAME:Catering services' || char(13, 10) || 'PARTNER:P0007' || char(13, 10) || 'VATTYPE:1' || char(13, 10) || 'STARTDATE:20240701' || char(13, 10) || 'ENDDATE:20250630' || char(13, 10) || 'TYPECNTR:B' || char(13, 10) || 'GROUP:01' || char(13, 10) || 'CUR:AMD' || char(13, 10) || 'PROJECT:' || char(13, 10) || 'OTHERGROUP:' || char(13, 10) || 'AGREESUM:500000' || char(13, 10) || 'DEBTLIMIT:100000' || char(13, 10) || 'PERIODLIM:30' || char(13, 10) || 'RESP:00012' || char(13, 10) || 'SIGNEDDEP:01' || char(13, 10) || 'LOCATION:Yerevan' || char(13, 10) || 'REMINDER:5' || char(13, 10) || 'CLOSED:0' || char(13, 10) || 'FILIAL:000' || char(13, 10) || 'DIVISION:01' || char(13, 10) || 'VALDATE:' || char(13, 10) || 'DATECLOSED:' || char(13, 10) || 'PSETTLACC:1930012345670110' || char(13, 10) || 'OURSETTLACC:1570098765430100' || char(13, 10) || 'EXPACCRL:0' || char(13, 10) || 'APPRSTATUS:1' || char(13, 10) || '', '2024-06-04 13:00:00.000', 8);
+INSERT INTO FOLDERS (fFOLDERID, fNAME, fKEY, fISN, fCOM, fECOM, fSPEC) VALUES ('CnCont', 'CnCont', 'C-0003', 7011, 'Catering services', '', '');
+INSERT INTO APPRSTATUS (fISN, fSCHEME, fSTAGE, fSENDERSUID, fDOCNUM, fDATE, fSUM, fCOMMENT, fDATESENT) VALUES
+    (7011, 'CNSCH', 'CNST1', 8, 'C-0003', '2024-07-01 00:00:00.000', 500000, 'Catering services', '2024-06-04 13:05:00.000');
+INSERT INTO APPRSTAGESTATUS (fISN, fSUID, fRESPONSE, fAPPROVERID) VALUES (7011, '5', '0', NULL);
+INSERT INTO APPRLOG (fISN, fSUID, fACTION, fCOMMENT, fCOMPNAME, fDATE) VALUES (7011, 8, '01', 'Catering services', 'PC-GOR', '2024-06-04 13:05:00.000');

@@ -87,6 +87,13 @@ namespace QuataVik.Enterpise.Service.Tests
 
             var before = await fixture.GetJsonAsync("api/ApprovalHistory?startDate=2024-01-01&endDate=2024-05-20&isn=7002");
             Assert.Empty(before.EnumerateArray());
+
+            // the action code is text ('04'), the filter an integer
+            Assert.Equal(HttpStatusCode.OK, (await fixture.PostCommentAsync($"api/ApprDocs/UserRejected?isn=7011&ts={await TsAsync(7011)}", "Too late")).StatusCode);
+            var rejected = await fixture.GetJsonAsync($"api/ApprovalHistory?startDate=2024-01-01&endDate={DateTime.Today.AddDays(1):yyyy-MM-dd}&docType=CnCont&actionID=4");
+            var rejection = rejected.EnumerateArray().Single();
+            Assert.Equal(7011, rejection.GetProperty("isn").GetInt32());
+            Assert.Equal("Մերժել է", rejection.GetProperty("action").GetString());
         }
 
         [Fact]
